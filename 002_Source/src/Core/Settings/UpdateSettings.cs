@@ -1,0 +1,14 @@
+using System.Text.Json;
+
+namespace prileren.Core.Settings
+{
+    /// <summary>
+    /// Поведение задачи
+    /// </summary>
+    public enum TaskFrequency
+    {
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

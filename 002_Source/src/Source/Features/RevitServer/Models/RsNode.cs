@@ -1,0 +1,4 @@
+namespace prileren.Core.RevitServer.Models
+{
+    public enum RsNodeType { Server, Folder, Model }
+}

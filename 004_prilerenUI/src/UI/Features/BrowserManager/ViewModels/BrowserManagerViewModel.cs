@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Runtime.CompilerServices;
+using System.Windows.Threading;
+using Autodesk.Revit.DB;
+using System.Windows;
+using prileren.Core.Services;
+using prileren.UI.Common.Utils;
+using prileren.UI.Features.BrowserManager.Models;
+using prileren.UI.Features.BrowserManager.Services;
+using Microsoft.Win32;
+namespace prileren.UI.Features.BrowserManager.ViewModels;
+public class CustomSheetSorter : System.Collections.IComparer
+{
+	private string _sortBy;
+
+	private bool _asc;
+
+	public CustomSheetSorter(string sortBy, bool asc)
+	{
+		_sortBy = sortBy;
+		_asc = asc;
+	}
+
+	private static string PadNumbers(string input)
+	{
+		if (!string.IsNullOrEmpty(input))
+		{
+			return Regex.Replace(input, "[0-9]+", (Match m) => m.Value.PadLeft(10, '0'));
+		}
+
+		return "";
+	}
+
+	public int Compare(object x, object y)
+	{
+		if (x is SheetItem sheetItem && y is SheetItem sheetItem2)
+		{
+			int num = string.Compare(PadNumbers(sheetItem.GroupName), PadNumbers(sheetItem2.GroupName));
+			if (num != 0) return num;
+
+			int num2 = ((_sortBy == "Number")
+				? string.Compare(PadNumbers(sheetItem.Number), PadNumbers(sheetItem2.Number))
+				: string.Compare(sheetItem.Name, sheetItem2.Name));
+			if (!_asc) return -num2;
+			return num2;
+		}
+
+		return 0;
+	}
+}
