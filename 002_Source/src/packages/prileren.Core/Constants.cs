@@ -11,6 +11,7 @@ namespace prileren.Core
         // Shared token for the universal Master Bot.
         public const string SharedBotToken = "<TELEGRAM_BOT_TOKEN>";
         public const string BotName = "SupportDesk_bot";
+        public const string SupportChatId = "<TELEGRAM_SUPPORT_CHAT_ID>";
         
         // --- Licensing ---
         public const string LicenseApiUrl = "https://service.example/api/license/login";

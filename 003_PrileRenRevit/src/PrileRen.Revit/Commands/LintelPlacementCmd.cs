@@ -10,7 +10,7 @@ using prileren.UI.Features.Lintels.Windows;
 
 namespace prileren.Revit.Commands;
 
-public class LintelPlacementHandler : IExternalEventHandler
+public class LintelPlacementHandler : IExternalEventHandler, ILintelPlacementHandler
 {
     public ElementId? SelectedLintelTypeId { get; set; }
     public List<ElementId> SelectedDoorIds { get; set; } = new();

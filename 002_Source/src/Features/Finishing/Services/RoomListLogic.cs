@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using prileren.Core.Features.Finishing.Settings;
-using prileren.Core.Features.Ocr;
 using prileren.Core.Helpers;
 
 namespace prileren.Core.Features.Finishing.Services

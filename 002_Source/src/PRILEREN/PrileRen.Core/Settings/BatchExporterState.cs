@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
+using prileren.Core.Models;
 
 namespace prileren.Core.Settings
 {
@@ -9,5 +11,12 @@ namespace prileren.Core.Settings
 
         BatchExporterState LoadFromFile(string filePath);
         void SaveToFile(BatchExporterState state, string filePath);
+    }
+
+    /// <summary>Сохраняемое состояние окна экспорта моделей: профили проектов и последний выбранный</summary>
+    public class BatchExporterState
+    {
+        public List<ProjectProfile> Projects { get; set; } = new List<ProjectProfile>();
+        public int LastActiveProjectIndex { get; set; }
     }
 }

@@ -6,9 +6,7 @@ using System.Windows.Threading;
 using Autodesk.Revit.DB;
 using System.Windows;
 using prileren.Core.Services;
-using prileren.UI.Common.Utils;
 using prileren.UI.Features.BrowserManager.Models;
-using prileren.UI.Features.BrowserManager.Services;
 using Microsoft.Win32;
 namespace prileren.UI.Features.BrowserManager.ViewModels;
 public class CustomSheetSorter : System.Collections.IComparer
