@@ -147,13 +147,9 @@ namespace StubServers
 
         private static string Attribute(string head, string attribute)
         {
-            string key = " " + attribute + "=\"";
-            int start = head.IndexOf(key, StringComparison.Ordinal);
-            if (start < 0) key = ";" + attribute + "=\"";
-            start = head.IndexOf(key, StringComparison.Ordinal);
-            if (start < 0) return null;
-            start += key.Length;
-            return head.Substring(start, head.IndexOf('"', start) - start);
+            // name="value" or name=value (up to ';' or the end of the line)
+            var match = System.Text.RegularExpressions.Regex.Match(head, $@"[;\s]{attribute}=(""(?<v>[^""]*)""|(?<v>[^;\r\n]*))");
+            return match.Success ? match.Groups["v"].Value.Trim() : null;
         }
 
         private static void Reply(HttpListenerResponse response, int status, string type, string text) =>

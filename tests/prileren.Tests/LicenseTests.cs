@@ -26,6 +26,20 @@ namespace prileren.Tests
         }
 
         [Fact]
+        public void ServerRefuses_ActivationSavesNothing_ValidationRemovesExpiredLicense()
+        {
+            var result = LicenseManager.ActivateOnServerAsync("user@example.com", "password", "entered-key").Result;
+            Assert.False(result.Success);
+            Assert.Equal("Лицензия не найдена или отозвана", result.Message);
+            Assert.False(File.Exists(AppPaths.LicenseFile));
+
+            LicenseManager.SaveCredentials("user@example.com", "saved-key", DateTime.Now.AddDays(-1));
+            Assert.False(LicenseManager.ValidateOnServerAsync().Result);
+            Assert.False(File.Exists(AppPaths.LicenseFile));
+            Assert.Equal(LicenseStatus.NoLicense, LicenseManager.GetStatus());
+        }
+
+        [Fact]
         public void TimestampTwoDaysAhead_ClockTampered()
         {
             AppPaths.EnsureDirectories();

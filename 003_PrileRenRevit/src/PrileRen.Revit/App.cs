@@ -39,8 +39,11 @@ public class App : IExternalApplication
             Task.Run(() => new UpdateManager().CheckAndDownloadAsync());
             Task.Run(() => Core.Services.LicenseManager.ValidateOnServerAsync());
 
-            // ── Экспорт по расписанию (issue #9) ─────────────────────────
-            // Revit, запущенный задачей с /prileren_task:"<json>", выполняет задачу здесь.
+            // Экспорт по расписанию: Revit, запущенный задачей с /prileren_task:"<json>", выполняет её после запуска
+            string taskPath = Services.ScheduledExportRunner.GetTaskPath(Environment.GetCommandLineArgs());
+            if (taskPath != null)
+                application.ControlledApplication.ApplicationInitialized += (sender, e) =>
+                    Services.ScheduledExportRunner.Run(new UIApplication((Autodesk.Revit.ApplicationServices.Application)sender), taskPath);
 
             return Result.Succeeded;
         }

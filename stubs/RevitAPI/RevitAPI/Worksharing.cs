@@ -131,8 +131,7 @@ namespace Autodesk.Revit.DB
         {
             var src = ModelPathUtils.ConvertModelPathToUserVisiblePath(sourcePath);
             var dst = ModelPathUtils.ConvertModelPathToUserVisiblePath(targetPath);
-            if (sourcePath.ServerPath)
-                throw new Autodesk.Revit.Exceptions.CentralModelException("The stand-in cannot reach Revit Server models: " + src);
+            if (sourcePath.ServerPath) src = ServerModelFile(src);
             if (!File.Exists(src)) throw new Autodesk.Revit.Exceptions.FileNotFoundException("File not found: " + src);
             var file = DocumentFile.Load(src);
             if (!file.HeadFlag("workshared"))

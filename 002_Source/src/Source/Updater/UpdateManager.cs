@@ -63,7 +63,7 @@ namespace prileren.Core.Services
                 using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) })
                 {
                     // 1. Получаем version.json
-                    string versionJson = await client.GetStringAsync("https://plugin-portal.example/version.json");
+                    string versionJson = await client.GetStringAsync(Constants.UpdateJsonUrl);
                     var serverInfo = JsonConvert.DeserializeObject<UpdateInfo>(versionJson);
                     if (serverInfo == null || string.IsNullOrWhiteSpace(serverInfo.Version))
                     {
@@ -151,13 +151,17 @@ namespace prileren.Core.Services
                 return;
             }
 
+            // Папка надстройки: над net48 / net8.0-windows, как в пакете
+            string dirName = Path.GetFileName(clientDir);
+            string targetDir = dirName == "net48" || dirName == "net8.0-windows" ? Path.GetDirectoryName(clientDir) : clientDir;
+
             int revitPid = Process.GetCurrentProcess().Id;
-            Log($"Запуск Updater: package={PendingUpdatePath}, pid={revitPid}");
+            Log($"Запуск Updater: package={PendingUpdatePath}, target={targetDir}, pid={revitPid}");
 
             Process.Start(new ProcessStartInfo
             {
                 FileName = updaterPath,
-                Arguments = $"\"{PendingUpdatePath}\" {revitPid}",
+                Arguments = $"\"{PendingUpdatePath}\" \"{targetDir}\" {revitPid}",
                 UseShellExecute = false,
                 CreateNoWindow = false
             });

@@ -13,14 +13,26 @@ namespace prileren.Core
         public const string BotName = "SupportDesk_bot";
         public const string SupportChatId = "<TELEGRAM_SUPPORT_CHAT_ID>";
         
+        // --- Server (licences, updates) ---
+        /// <summary>Переменная окружения с адресом сервера лицензий и обновлений (по умолчанию https://plugin-portal.example).</summary>
+        public const string ServerUrlVariable = "PRILEREN_SERVER_URL";
+        public static string ServerUrl
+        {
+            get
+            {
+                string url = Environment.GetEnvironmentVariable(ServerUrlVariable);
+                return (string.IsNullOrWhiteSpace(url) ? "https://plugin-portal.example" : url.Trim()).TrimEnd('/');
+            }
+        }
+
         // --- Licensing ---
-        public const string LicenseApiUrl = "https://service.example/api/license/login";
-        public const string LicenseValidateUrl = "https://service.example/api/license/validate";
+        public static string LicenseApiUrl => ServerUrl + "/api/license/login";
+        public static string LicenseValidateUrl => ServerUrl + "/api/license/validate";
         /// <summary>Дата окончания пробного периода.</summary>
         public static readonly DateTime TrialEndDate = new DateTime(2026, 10, 1);
         
         // --- Updates ---
-        public const string UpdateJsonUrl = "https://service.example/version.json";
+        public static string UpdateJsonUrl => ServerUrl + "/version.json";
         public const string UpdaterExeName = "Updater.exe";
     }
 }

@@ -661,7 +661,8 @@ namespace prileren.Revit.Services
                     if (settings.Remove3DViews && v.ViewType == ViewType.ThreeD) shouldDelete = true;
                     if (settings.RemoveDetailViews && v.ViewType == ViewType.Detail) shouldDelete = true;
                     if (settings.RemoveRenderings && v.ViewType == ViewType.Rendering) shouldDelete = true;
-                    if (settings.RemoveColumnSchedules && v.ViewType == ViewType.Schedule && !keepSchedules.Contains(v.Name)) shouldDelete = true;
+                    if (settings.RemoveSchedules && v.ViewType == ViewType.Schedule && !keepSchedules.Contains(v.Name)) shouldDelete = true;
+                    if (settings.RemoveColumnSchedules && v.ViewType == ViewType.ColumnSchedule) shouldDelete = true;
                     if (settings.RemoveLegends && v.ViewType == ViewType.Legend && !keepLegends.Contains(v.Name)) shouldDelete = true;
                     if (settings.RemoveWalkthroughs && v.ViewType == ViewType.Walkthrough) shouldDelete = true;
                     if (settings.RemoveAreaPlans && v.ViewType == ViewType.AreaPlan) shouldDelete = true;

@@ -171,7 +171,7 @@ namespace prileren.Core.Services
                 {
                     client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                     var content = new StringContent(JsonConvert.SerializeObject(new { email, password, licenseKey, machineId }), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync("https://plugin-portal.example/api/license/login", content);
+                    var response = await client.PostAsync(Constants.LicenseApiUrl, content);
                     var responseBody = await response.Content.ReadAsStringAsync();
                     var result = JsonConvert.DeserializeObject<LicenseActivationResponse>(responseBody) ?? new LicenseActivationResponse();
 
@@ -206,7 +206,7 @@ namespace prileren.Core.Services
                 {
                     client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                     var content = new StringContent(JsonConvert.SerializeObject(new { email = data.Email, licenseKey = data.Key, machineId = HardwareInfo.GetMachineId() ?? "UNKNOWN_PC" }), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync("https://plugin-portal.example/api/license/validate", content);
+                    var response = await client.PostAsync(Constants.LicenseValidateUrl, content);
                     if (response.IsSuccessStatusCode)
                     {
                         var result = JsonConvert.DeserializeObject<LicenseValidationResponse>(await response.Content.ReadAsStringAsync());

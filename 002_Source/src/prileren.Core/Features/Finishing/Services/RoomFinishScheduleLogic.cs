@@ -363,7 +363,7 @@ namespace prileren.Core.Features.Finishing.Services
                 double area = 0;
                 if (areaP != null)
                 {
-                    area = areaP.AsDouble() * 0.09290304;
+                    area = areaP.AsDouble() * (areaP.Id == new ElementId(BuiltInParameter.CURVE_ELEM_LENGTH) ? 0.3048 : 0.09290304);
                 }
 
                 if (!hierarchy.ContainsKey(mat))

@@ -173,6 +173,7 @@ namespace prileren.Core.Features.Finishing.Services
                     checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, botZ - 5.0));
                 }
             }
+            else checkPoints.Add(centerPoint);
 
             foreach (var pt in checkPoints)
             {
