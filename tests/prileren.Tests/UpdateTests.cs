@@ -13,7 +13,7 @@ namespace prileren.Tests
 {
     public class UpdateTests : TempAppData
     {
-        // The test output folder (xunit runs shadow copies of the assemblies from elsewhere).
+        // The test output folder: the add-in's assemblies with Updater.exe.
         private static string OutputDir => AppDomain.CurrentDomain.BaseDirectory;
 
         [Fact]
@@ -65,10 +65,7 @@ namespace prileren.Tests
             WriteVersion(data, current);
             Assert.Null(new UpdateManager().CheckAndDownloadAsync().Result);
 
-            // The add-in ships Updater.exe beside prileren.Core.dll (here maybe a shadow copy).
             string coreDir = Path.GetDirectoryName(typeof(UpdateManager).Assembly.Location);
-            if (!File.Exists(Path.Combine(coreDir, "Updater.exe")))
-                File.Copy(Path.Combine(OutputDir, "Updater.exe"), Path.Combine(coreDir, "Updater.exe"));
             string pid = Process.GetCurrentProcess().Id.ToString();
             UpdateManager.LaunchUpdater();
             try

@@ -227,8 +227,8 @@ namespace prileren.Core.Features.SheetExport.Services
                     if (progressCallback != null) progressCallback.Invoke(total, total, "Склейка файлов в один документ...");
                     WriteLog("Склейка файлов PDF24...");
                     string finalPath = Path.Combine(outputFolder, baseFileName + ".pdf");
-                    MergeFiles(resultFiles, finalPath);
-                    foreach (var f in resultFiles) { try { if (File.Exists(f)) File.Delete(f); } catch { } }
+                    if (MergeFiles(resultFiles, finalPath))
+                        foreach (var f in resultFiles) { try { if (File.Exists(f)) File.Delete(f); } catch { } }
                 }
                 else if (merge && !isPdf24)
                 {
@@ -438,7 +438,7 @@ namespace prileren.Core.Features.SheetExport.Services
             return false;
         }
 
-        private void MergeFiles(List<string> files, string output)
+        private bool MergeFiles(List<string> files, string output)
         {
             string? pdf24 = @"C:\Program Files\PDF24\pdf24-DocTool.exe"; if (!File.Exists(pdf24!)) pdf24 = @"C:\Program Files (x86)\PDF24\pdf24-DocTool.exe";
             if (File.Exists(pdf24))
@@ -447,7 +447,9 @@ namespace prileren.Core.Features.SheetExport.Services
                 var psi = new System.Diagnostics.ProcessStartInfo(pdf24!, args) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden };
                 System.Diagnostics.Process.Start(psi)?.WaitForExit();
                 Thread.Sleep(500);
+                return File.Exists(output);
             }
+            return false;
         }
     }
 }

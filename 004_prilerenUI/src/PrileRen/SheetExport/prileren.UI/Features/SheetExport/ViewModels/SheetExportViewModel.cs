@@ -229,8 +229,8 @@ namespace prileren.UI.Features.SheetExport.ViewModels
                         {
                             string pdfFolder = Path.Combine(setFolderPath, "PDF");
                             if (!Directory.Exists(pdfFolder)) Directory.CreateDirectory(pdfFolder);
-                            pdfService.ExportSheetSet(printItems, set.SelectedPrinter ?? "PDF24", pdfFolder, set.PdfFileName ?? set.Name, set.PdfMerge, (PdfColorMode)set.PdfColorMode, summary.Warnings, initialOpenViews, ReportProgress);
-                            summary.PdfExported += viewSheets.Count;
+                            int pdfCount = pdfService.ExportSheetSet(printItems, set.SelectedPrinter ?? "PDF24", pdfFolder, set.PdfFileName ?? set.Name, set.PdfMerge, (PdfColorMode)set.PdfColorMode, summary.Warnings, initialOpenViews, ReportProgress);
+                            summary.PdfExported += pdfCount;
                         }
 
                         if (set.ExportDwg)
