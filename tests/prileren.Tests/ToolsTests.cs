@@ -77,6 +77,8 @@ namespace prileren.Tests
             var body = schedule.GetTableData().GetSectionData(SectionType.Body);
             Assert.Equal(rows, body.NumberOfRows);
             for (int r = body.FirstRowNumber; r <= body.LastRowNumber; r++) Assert.Equal(height, body.GetRowHeight(r), 9);
+            var header = schedule.GetTableData().GetSectionData(SectionType.Header);
+            Assert.Equal(0.25 / 12, header.GetRowHeight(header.FirstRowNumber), 9); // the title row keeps its height
         }
 
         // fill patterns (FillPatternService)

@@ -19,6 +19,8 @@ namespace Autodesk.Revit.DB
 
     public enum SectionType { None = -1, Header = 0, Body = 1, Summary = 2, Footer = 3 }
 
+    public enum RowHeightOverrideOptions { None = 0, All = 1, ImageRows = 2 }
+
     public partial class ViewSchedule : View
     {
         /// <summary>Row height a new schedule row has (1/4 inch, in feet).</summary>
@@ -35,6 +37,30 @@ namespace Autodesk.Revit.DB
         public ScheduleDefinition Definition { get; private set; }
         public bool IsInternalKeynoteSchedule { get; set; }
         public bool IsTitleblockRevisionSchedule { get; set; }
+
+        /// <summary>Override of the body rows' height; anything but None allows <see cref="RowHeight"/>.</summary>
+        public RowHeightOverrideOptions RowHeightOverride { get; set; }
+
+        private double _rowHeight = DefaultRowHeight;
+
+        /// <summary>Height of the body rows (feet), readable and settable only while RowHeightOverride is not None.</summary>
+        public double RowHeight
+        {
+            get
+            {
+                if (RowHeightOverride == RowHeightOverrideOptions.None)
+                    throw new Autodesk.Revit.Exceptions.InvalidOperationException("The RowHeightOverride property is set to RowHeightOverrideOptions.None.");
+                return _rowHeight;
+            }
+            set
+            {
+                if (RowHeightOverride == RowHeightOverrideOptions.None)
+                    throw new Autodesk.Revit.Exceptions.InvalidOperationException("The RowHeightOverride property is set to RowHeightOverrideOptions.None.");
+                if (!(value > 0 && value <= 30000))
+                    throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException(nameof(value));
+                _rowHeight = value;
+            }
+        }
 
         /// <summary>A new schedule of the category (InvalidElementId: multi-category), named "&lt;category&gt; Schedule".</summary>
         public static ViewSchedule CreateSchedule(Document document, ElementId categoryId)
@@ -65,6 +91,8 @@ namespace Autodesk.Revit.DB
             target.Definition = Definition.CopyFor(target);
             foreach (var section in RowHeights)
                 target.RowHeights[section.Key] = new Dictionary<int, double>(section.Value);
+            target.RowHeightOverride = RowHeightOverride;
+            target._rowHeight = _rowHeight;
         }
 
         /// <summary>Stand-in: the rows of a section, as cell texts.</summary>
@@ -352,7 +380,8 @@ namespace Autodesk.Revit.DB
         public TableSectionData GetSectionData(int section) => GetSectionData((SectionType)section);
     }
 
-    /// <summary>One section of a schedule's table; row heights are kept by the schedule (in feet).</summary>
+    /// <summary>One section of a schedule's table; row heights are kept by the schedule (in feet). Body rows take the
+    /// schedule's RowHeight under the override All; images are not modelled, so ImageRows changes no row.</summary>
     public partial class TableSectionData
     {
         private readonly ViewSchedule _schedule;
@@ -383,6 +412,8 @@ namespace Autodesk.Revit.DB
         public double GetRowHeight(int row)
         {
             CheckRow(row);
+            if (_section == SectionType.Body && _schedule.RowHeightOverride == RowHeightOverrideOptions.All)
+                return _schedule.RowHeight;
             return _schedule.RowHeights.TryGetValue(_section, out var heights) && heights.TryGetValue(row, out var h)
                 ? h : ViewSchedule.DefaultRowHeight;
         }
@@ -390,6 +421,8 @@ namespace Autodesk.Revit.DB
         public void SetRowHeight(int row, double height)
         {
             CheckRow(row);
+            if (_section == SectionType.Body)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("This operation is forbidden for cells in standard schedule body sections.");
             if (!(height > 0)) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException(nameof(height));
             if (!_schedule.RowHeights.TryGetValue(_section, out var heights))
                 _schedule.RowHeights[_section] = heights = new Dictionary<int, double>();

@@ -25,12 +25,10 @@ public class RowHeightService
             {
                 t.Start();
 
+                schedule.RowHeightOverride = RowHeightOverrideOptions.All;
+                schedule.RowHeight = height;
                 TableSectionData body = schedule.GetTableData().GetSectionData(SectionType.Body);
-                for (int row = body.FirstRowNumber; row <= body.LastRowNumber; row++)
-                {
-                    body.SetRowHeight(row, height);
-                    count++;
-                }
+                count = body.NumberOfRows;
 
                 t.Commit();
             }
