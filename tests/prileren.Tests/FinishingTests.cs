@@ -18,16 +18,24 @@ namespace prileren.Tests
         private readonly Document _doc = new Document();
 
         [Fact]
-        public void RoomNumber_FinishWallInRoomGetsRoomNumber()
+        public void RoomNumber_FinishWallsAndFloorGetTheirOwnRoomsNumber()
         {
             NewRoom("101");
-            var finish = FinishWall(NewType(BuiltInCategory.OST_Walls, "Отделка"));
-            var other = FinishWall(NewType(BuiltInCategory.OST_Walls, "Несущие"));
+            NewRoom("102", new XYZ(20.5, 0, 0), new XYZ(40.5, 10, 10)); // beside, behind a 0.5 ft partition
+            NewRoom("001", new XYZ(0, 0, -10), new XYZ(20, 10, -1));    // below, under a 1 ft slab
+            var finishType = NewType(BuiltInCategory.OST_Walls, "Отделка");
+            var finish = FinishWall(finishType, new XYZ(0, 0.05, 0), new XYZ(20, 0.05, 0), XYZ.BasisY);
+            var other = FinishWall(NewType(BuiltInCategory.OST_Walls, "Несущие"), new XYZ(0, 0.05, 0), new XYZ(20, 0.05, 0), XYZ.BasisY);
+            // linings on both faces of the partition, drawn clockwise: their exterior faces the partition
+            var lining101 = FinishWall(finishType, new XYZ(19.95, 10, 0), new XYZ(19.95, 0, 0), XYZ.BasisX);
+            var lining102 = FinishWall(finishType, new XYZ(20.55, 0, 0), new XYZ(20.55, 10, 0), -XYZ.BasisX);
+            var floor = FinishBox(NewType(BuiltInCategory.OST_Floors, "Отделка"), XYZ.Zero, new XYZ(20, 10, 0.1));
 
-            var settings = TransferSettings(BuiltInCategory.OST_Walls);
-            Assert.Equal("Готово! Обновлено элементов: 1",
+            var settings = TransferSettings(BuiltInCategory.OST_Walls, BuiltInCategory.OST_Floors);
+            Assert.Equal("Готово! Обновлено элементов: 4",
                 Run(app => new FinishTransferLogic().ExecuteTransfer(app.ActiveUIDocument.Document, settings)));
-            Assert.Equal("101", finish.LookupParameter(RoomNo).AsString());
+            Assert.Equal(new[] { "101", "101", "102", "101" },
+                new[] { finish, lining101, lining102, floor }.Select(e => e.LookupParameter(RoomNo).AsString()));
             Assert.Null(other.LookupParameter(RoomNo).AsString());
         }
 
@@ -152,9 +160,11 @@ namespace prileren.Tests
             new[] { "Отделка стен", "Площадь стен", "Отделка пола", "Площадь пола" }.Select(n => r.LookupParameter(n).AsString()).ToArray();
 
         /// <summary>Room as a 20 × 10 × 10 ft box with its number also as the parameter "Номер".</summary>
-        private Room NewRoom(string number)
+        private Room NewRoom(string number) => NewRoom(number, XYZ.Zero, new XYZ(20, 10, 10));
+
+        private Room NewRoom(string number, XYZ min, XYZ max)
         {
-            var r = new Room(_doc, number, "Помещение", XYZ.Zero, new XYZ(20, 10, 10));
+            var r = new Room(_doc, number, "Помещение", min, max);
             r.AddParameter(BuiltInParameter.ROOM_NUMBER, StorageType.String, number, false, "Номер");
             return r;
         }
@@ -180,12 +190,15 @@ namespace prileren.Tests
             return e;
         }
 
-        /// <summary>Wall 0.1 ft thick along the room's side, its centre line 0.05 ft inside.</summary>
-        private Element FinishWall(ElementType type)
+        /// <summary>Wall 0.1 ft thick and 10 ft high on the centre line start-end, its exterior side toward <paramref name="exterior"/>.</summary>
+        private Element FinishWall(ElementType type, XYZ start, XYZ end, XYZ exterior)
         {
-            var w = Finish(type, null);
-            w.Location = new LocationCurve(Line.CreateBound(new XYZ(0, 0.05, 0), new XYZ(20, 0.05, 0)));
-            w.BoundingBox = new BoundingBoxXYZ(XYZ.Zero, new XYZ(20, 0.1, 10));
+            var w = (Wall)Finish(type, null);
+            w.Location = new LocationCurve(Line.CreateBound(start, end));
+            w.Orientation = exterior;
+            w.BoundingBox = new BoundingBoxXYZ(
+                new XYZ(Math.Min(start.X, end.X) - 0.05, Math.Min(start.Y, end.Y) - 0.05, 0),
+                new XYZ(Math.Max(start.X, end.X) + 0.05, Math.Max(start.Y, end.Y) + 0.05, 10));
             return w;
         }
 

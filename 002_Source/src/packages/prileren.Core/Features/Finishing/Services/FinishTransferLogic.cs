@@ -135,7 +135,7 @@ namespace prileren.Core.Features.Finishing.Services
                     {
                         XYZ midPt = lc.Curve.Evaluate(0.5, true);
                         XYZ dir = wall.Orientation;
-                        double offset = wall.Width / 2.0 + 1.0; 
+                        double offset = wall.Width / 2.0 + 0.1; 
                         checkPoints.Add(midPt + dir * offset);
                         checkPoints.Add(midPt - dir * offset);
                         checkPoints.Add(midPt); 
@@ -159,7 +159,7 @@ namespace prileren.Core.Features.Finishing.Services
             }
             else if (catId == (int)BuiltInCategory.OST_Floors)
             {
-                double botZ = bbox.Min.Z;
+                double topZ = bbox.Max.Z;
                 double step = 2.0;
                 XYZ[] relativePoints = new XYZ[] { 
                     new XYZ(0,0,0), new XYZ(step,0,0), new XYZ(-step,0,0), 
@@ -168,9 +168,9 @@ namespace prileren.Core.Features.Finishing.Services
 
                 foreach (var rp in relativePoints)
                 {
-                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, botZ - 1.0));
-                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, botZ - 3.0));
-                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, botZ - 5.0));
+                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, topZ + 1.0));
+                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, topZ + 3.0));
+                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, topZ + 5.0));
                 }
             }
             else checkPoints.Add(centerPoint);
