@@ -223,7 +223,8 @@ namespace prileren.Tests
             var doorType = new FamilySymbol(doc, doors, "ДГ");
             new FamilyInstance(doc, doorType);
             new FamilyInstance(doc, doorType);
-            new FamilySymbol(doc, new Family(doc) { Name = "Окно", FamilyCategory = Cat(doc, BuiltInCategory.OST_Windows) }, "ОК");
+            var windows = new Family(doc) { Name = "Окно", FamilyCategory = Cat(doc, BuiltInCategory.OST_Windows) };
+            new FamilySymbol(doc, windows, "ОК");
             new Family(doc) { Name = "Системное", IsEditable = false };
             new View(doc) { Name = "Шаблон планов", IsTemplate = true };
             var concrete = new Material(doc) { Name = "Бетон" };
@@ -241,20 +242,24 @@ namespace prileren.Tests
                 "Штриховки|Diagonal|0", "CAD Связи и Импорт|подоснова.dwg|0"
             }, vm.Items.Select(i => $"{i.GroupName}|{i.Name}|{i.Count}"));
 
-            foreach (var item in vm.Items.Where(i => i.Name == "Дверь" || i.Name == "подоснова.dwg")) item.IsSelected = true;
+            // the families' group check boxes and the link, as the window ticks them: only what can be selected
+            foreach (var item in vm.Items.Where(i => i.GroupName is "Doors" or "Windows" || i.Name == "подоснова.dwg"))
+                if (item.CanSelect) item.IsSelected = true;
+            Assert.False(vm.Items.Single(i => i.Name == "Дверь").CanSelect); // placed twice
             var report = service.DeleteElements(vm.Items.Where(i => i.IsSelected).ToList());
 
             Assert.Equal(2, report.TotalSelected);
             Assert.Equal(2, report.DeletedCount);
             Assert.Empty(report.Errors);
             Assert.Equal(AppPaths.ModelCleanupLog, report.LogFilePath);
-            Assert.Null(doc.GetElement(doors.Id));
+            Assert.Null(doc.GetElement(windows.Id));
             Assert.Null(doc.GetElement(dwg.Id));
-            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)));
+            Assert.NotNull(doc.GetElement(doors.Id));
+            Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).GetElementCount());
             Assert.NotNull(doc.GetElement(concrete.Id));
             var log = File.ReadAllText(report.LogFilePath);
             Assert.Contains("Модель: Очищаемая модель", log);
-            Assert.Contains($"[УДАЛЕНО] Doors: Дверь (ID: {doors.Id.Value})", log);
+            Assert.Contains($"[УДАЛЕНО] Windows: Окно (ID: {windows.Id.Value})", log);
         }
 
         [Fact]

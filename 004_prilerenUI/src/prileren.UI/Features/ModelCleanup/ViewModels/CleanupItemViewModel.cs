@@ -10,10 +10,21 @@ public class CleanupItemViewModel : INotifyPropertyChanged
 {
     private bool _isSelected;
     private bool _isLocked;
+    private int _count;
 
     public string Name { get; set; }
     public string GroupName { get; set; }
-    public int Count { get; set; }
+    /// <summary>Число размещённых экземпляров (для семейств); используемый элемент выбрать нельзя.</summary>
+    public int Count
+    {
+        get => _count;
+        set
+        {
+            _count = value;
+            OnPropertyChanged();
+            OnPropertyChanged(nameof(CanSelect));
+        }
+    }
     public long ElementIdValue { get; set; }
     public string LockedBy { get; set; }
 
@@ -41,7 +52,7 @@ public class CleanupItemViewModel : INotifyPropertyChanged
         }
     }
 
-    public bool CanSelect => !IsLocked;
+    public bool CanSelect => !IsLocked && Count == 0;
 
     public override string ToString()
     {
