@@ -29,10 +29,6 @@ namespace Autodesk.Revit.ApplicationServices
 
         /// <summary>The major version, e.g. "2024" (settable for tests).</summary>
         public string VersionNumber { get; set; } = "2024";
-        public string VersionName => "Autodesk Revit " + VersionNumber;
-        public string VersionBuild { get; set; } = "24.0.0.0";
-        public string SubVersionNumber => VersionNumber + ".0";
-        public bool IsArchitectureEnabled => true;
 
         /// <summary>Path of the shared-parameter file.</summary>
         public string SharedParametersFilename { get; set; } = "";
@@ -41,8 +37,6 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Open(SharedParametersFilename);
 
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
-
-        public Document OpenDocumentFile(string fileName) => OpenDocumentFile(ModelPathUtils.ConvertUserVisiblePathToModelPath(fileName), new OpenOptions());
 
         /// <summary>Opens a document from a file written by the stand-in (Document.SaveAs / WriteToFile).</summary>
         public Document OpenDocumentFile(ModelPath modelPath, OpenOptions openOptions)
@@ -73,11 +67,6 @@ namespace Autodesk.Revit.ApplicationServices
             return doc;
         }
 
-        /// <summary>Creates a new project document (the template is not read by the stand-in).</summary>
-        public Document NewProjectDocument(string templateFileName) => new Document(this, "Project" + (Documents.Size + 1));
-
-        public Document NewProjectDocument(UnitSystem unitSystem) => new Document(this, "Project" + (Documents.Size + 1));
-
         /// <summary>Stand-in: processes the document's posted failures at commit, raising FailuresProcessing.</summary>
         internal FailureProcessingResult ProcessFailures(Document document)
         {
@@ -97,13 +86,6 @@ namespace Autodesk.Revit.ApplicationServices
 
         public void Dispose() { }
     }
-
-    /// <summary>Unit system of a new document.</summary>
-    public enum UnitSystem
-    {
-        Imperial = 0,
-        Metric = 1,
-    }
 }
 
 namespace Autodesk.Revit.Creation
@@ -116,12 +98,8 @@ namespace Autodesk.Revit.Creation
         internal Application(Autodesk.Revit.ApplicationServices.Application app) { _app = app; }
 
         public CategorySet NewCategorySet() => new CategorySet();
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
         public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
-        public TypeBinding NewTypeBinding() => new TypeBinding();
         public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
-        public ElementSet NewElementSet() => new ElementSet();
     }
 
     /// <summary>Creation of elements in a document.</summary>
@@ -157,31 +135,6 @@ namespace Autodesk.Revit.Creation
             if (level != null) fi.LevelId = level.Id;
             else if (host != null) fi.LevelId = host.LevelId;
             return fi;
-        }
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level,
-            Autodesk.Revit.DB.Structure.StructuralType structuralType) =>
-            NewFamilyInstance(location, symbol, null, level, structuralType);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol,
-            Autodesk.Revit.DB.Structure.StructuralType structuralType) =>
-            NewFamilyInstance(location, symbol, null, null, structuralType);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host,
-            Autodesk.Revit.DB.Structure.StructuralType structuralType) =>
-            NewFamilyInstance(location, symbol, host, null, structuralType);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, View specView)
-        {
-            var fi = NewFamilyInstance(location, symbol, null, null, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-            fi.OwnerViewId = specView?.Id ?? ElementId.InvalidElementId;
-            return fi;
-        }
-
-        public Autodesk.Revit.DB.Architecture.Room NewRoom(Level level, UV point)
-        {
-            var r = new Autodesk.Revit.DB.Architecture.Room(_doc) { LevelId = level?.Id ?? ElementId.InvalidElementId };
-            return r;
         }
     }
 }

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
     /// <summary>A binding to categories.</summary>
     public abstract partial class ElementBinding : Binding
     {
-        protected ElementBinding() { Categories = new CategorySet(); }
         protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
 
         public CategorySet Categories { get; set; }
@@ -26,14 +25,12 @@ namespace Autodesk.Revit.DB
     /// <summary>Binds a parameter to the instances of categories.</summary>
     public partial class InstanceBinding : ElementBinding
     {
-        public InstanceBinding() { }
         public InstanceBinding(CategorySet categorySet) : base(categorySet) { }
     }
 
     /// <summary>Binds a parameter to the types of categories.</summary>
     public partial class TypeBinding : ElementBinding
     {
-        public TypeBinding() { }
         public TypeBinding(CategorySet categorySet) : base(categorySet) { }
     }
 
@@ -52,26 +49,14 @@ namespace Autodesk.Revit.DB
             public ForgeTypeId Group;
         }
 
-        public int Size => _entries.Count;
-        public bool IsEmpty => _entries.Count == 0;
-
-        public bool Contains(Definition key) => Find(key) != null;
-
-        public Binding get_Item(Definition key) => Find(key)?.Binding;
-
-        public bool Insert(Definition key, Binding item) => Insert(key, item, GroupTypeId.Data);
-
         public bool Insert(Definition key, Binding item, ForgeTypeId groupTypeId)
         {
             Check(key, item);
             if (Find(key) != null) return false;
             _entries.Add(new Entry { Definition = key, Binding = item, Group = groupTypeId });
-            key.GroupTypeId = groupTypeId ?? key.GroupTypeId;
             EnsureParameterElement(key);
             return true;
         }
-
-        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, GroupTypeId.Data);
 
         public bool ReInsert(Definition key, Binding item, ForgeTypeId groupTypeId)
         {
@@ -79,27 +64,10 @@ namespace Autodesk.Revit.DB
             var e = Find(key);
             if (e == null) return Insert(key, item, groupTypeId);
             _entries[_entries.IndexOf(e)] = new Entry { Definition = e.Definition, Binding = item, Group = groupTypeId };
-            key.GroupTypeId = groupTypeId ?? key.GroupTypeId;
             return true;
         }
-
-        public bool Remove(Definition key)
-        {
-            var e = Find(key);
-            if (e == null) return false;
-            _entries.Remove(e);
-            return true;
-        }
-
-        public void Clear() => _entries.Clear();
 
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(_entries.ToList());
-        public DefinitionBindingMapIterator ReverseIterator()
-        {
-            var l = _entries.ToList();
-            l.Reverse();
-            return new DefinitionBindingMapIterator(l);
-        }
 
         private Entry Find(Definition key) =>
             key == null ? null : _entries.FirstOrDefault(e => ReferenceEquals(e.Definition, key) || e.Definition.Name == key.Name);
@@ -168,7 +136,6 @@ namespace Autodesk.Revit.DB
         internal DefinitionBindingMapIterator(List<BindingMap.Entry> entries) { _entries = entries; }
 
         public bool MoveNext() => ++_index < _entries.Count;
-        public void Reset() => _index = -1;
         public Definition Key => _index >= 0 && _index < _entries.Count ? _entries[_index].Definition : null;
         public object Current => _index >= 0 && _index < _entries.Count ? _entries[_index].Binding : null;
     }

@@ -63,11 +63,9 @@ namespace Autodesk.Revit.DB
     /// <summary>Kind of a category (real Revit values).</summary>
     public enum CategoryType
     {
-        Invalid = 0,
         Model = 1,
         Annotation = 2,
         Internal = 4,
-        AnalyticalModel = 5,
     }
 
     /// <summary>A category of the document.</summary>
@@ -87,21 +85,11 @@ namespace Autodesk.Revit.DB
         public string Name { get; set; }
         public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters { get; }
-        public bool IsTagCategory => false;
-        public bool CanAddSubcategory => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
-        public bool HasMaterialQuantities => CategoryType == CategoryType.Model;
         public Category Parent { get; internal set; }
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public Material Material { get; set; }
-
-        public BuiltInCategory BuiltInCategory =>
-            Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value) ? (BuiltInCategory)(int)Id.Value : BuiltInCategory.INVALID;
 
         public static Category GetCategory(Document document, ElementId categoryId) =>
             document.Settings.Categories.Cast<Category>().FirstOrDefault(c => c.Id == categoryId);
-
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) =>
-            document.Settings.Categories.get_Item(categoryId);
 
         public override string ToString() => Name;
     }
@@ -110,22 +98,16 @@ namespace Autodesk.Revit.DB
     public partial class CategoryNameMap : APIObject, IEnumerable
     {
         internal readonly Dictionary<string, Category> Items = new Dictionary<string, Category>();
-        public int Size => Items.Count;
-        public bool IsEmpty => Items.Count == 0;
-        public bool Contains(string key) => Items.ContainsKey(key);
-        public Category get_Item(string key) => Items.TryGetValue(key, out var c) ? c : null;
         public IEnumerator GetEnumerator() => Items.Values.GetEnumerator();
     }
 
     /// <summary>Every category of a document (Settings.Categories).</summary>
     public partial class Categories : APIObject, IEnumerable
     {
-        private readonly Document _document;
         private readonly List<Category> _items = new List<Category>();
 
         internal Categories(Document document)
         {
-            _document = document;
             foreach (BuiltInCategory bic in Enum.GetValues(typeof(BuiltInCategory)))
             {
                 if (bic == BuiltInCategory.INVALID) continue;
@@ -138,29 +120,9 @@ namespace Autodesk.Revit.DB
             lines.SubCategories.Items[invisible.Name] = invisible;
         }
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-
         public Category get_Item(BuiltInCategory categoryId) => _items.FirstOrDefault(c => c.Id.Value == (long)categoryId);
 
-        public Category get_Item(string name) => _items.FirstOrDefault(c => c.Name == name);
-
-        public bool Contains(string name) => _items.Any(c => c.Name == name);
-
-        public Category NewSubcategory(Category parentCategory, string name)
-        {
-            var sub = new Category(_document, new ElementId(-3000000L - _items.Count), name, parentCategory.CategoryType, false)
-            {
-                Parent = parentCategory,
-            };
-            parentCategory.SubCategories.Items[name] = sub;
-            _items.Add(sub);
-            return sub;
-        }
-
         public IEnumerator GetEnumerator() => _items.Where(c => c.Parent == null).ToList().GetEnumerator();
-
-        public CategoryNameMapIterator ForwardIterator() => new CategoryNameMapIterator(_items.Where(c => c.Parent == null).ToList());
 
         private static void Describe(BuiltInCategory bic, out string name, out CategoryType type, out bool allowsBound)
         {
@@ -219,18 +181,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    /// <summary>Iterator over categories.</summary>
-    public partial class CategoryNameMapIterator : APIObject, IEnumerator
-    {
-        private readonly List<Category> _items;
-        private int _index = -1;
-        internal CategoryNameMapIterator(List<Category> items) { _items = items; }
-        public bool MoveNext() => ++_index < _items.Count;
-        public void Reset() => _index = -1;
-        public object Current => _index >= 0 && _index < _items.Count ? _items[_index] : null;
-        public string Key => (Current as Category)?.Name;
-    }
-
     /// <summary>Document settings: its categories.</summary>
     public partial class Settings : APIObject
     {
@@ -249,9 +199,6 @@ namespace Autodesk.Revit.DB
 
         public CategorySet() { }
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-
         public bool Contains(Category item) => item != null && _items.Any(c => c.Id == item.Id);
 
         public bool Insert(Category item)
@@ -261,23 +208,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public int Erase(Category item) => _items.RemoveAll(c => item != null && c.Id == item.Id);
-
-        public void Clear() => _items.Clear();
-
         public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
-
-        public CategorySetIterator ForwardIterator() => new CategorySetIterator(_items.ToList());
-    }
-
-    /// <summary>Iterator over a CategorySet.</summary>
-    public partial class CategorySetIterator : APIObject, IEnumerator
-    {
-        private readonly List<Category> _items;
-        private int _index = -1;
-        internal CategorySetIterator(List<Category> items) { _items = items; }
-        public bool MoveNext() => ++_index < _items.Count;
-        public void Reset() => _index = -1;
-        public object Current => _index >= 0 && _index < _items.Count ? _items[_index] : null;
     }
 }

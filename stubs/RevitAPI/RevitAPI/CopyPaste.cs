@@ -24,19 +24,13 @@ namespace Autodesk.Revit.DB
     /// <summary>Arguments given to IDuplicateTypeNamesHandler.</summary>
     public partial class DuplicateTypeNamesHandlerArgs
     {
-        private readonly ICollection<ElementId> _typeIds;
-
         internal DuplicateTypeNamesHandlerArgs(Document document, ICollection<ElementId> typeIds)
         {
             Document = document;
-            _typeIds = typeIds;
         }
 
         /// <summary>The destination document.</summary>
         public Document Document { get; }
-
-        /// <summary>Ids (in the destination) of the types whose names clash.</summary>
-        public ICollection<ElementId> GetTypeIds() => _typeIds.ToList();
     }
 
     /// <summary>Decides what to do with clashing type names when copying.</summary>
@@ -71,21 +65,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The input set of ElementIds is empty.");
             var copier = new ElementCopier(sourceDocument, destinationDocument, options?.GetDuplicateTypeNamesHandler());
             return copier.Run(elementsToCopy, transform);
-        }
-
-        /// <summary>Copies elements within their document, moved by the translation.</summary>
-        public static ICollection<ElementId> CopyElements(Document document, ICollection<ElementId> elementsToCopy, XYZ translation) =>
-            CopyElements(document, elementsToCopy, document, Transform.CreateTranslation(translation ?? XYZ.Zero), null);
-
-        public static ICollection<ElementId> CopyElement(Document document, ElementId elementToCopy, XYZ translation) =>
-            CopyElements(document, new List<ElementId> { elementToCopy }, translation);
-
-        public static void MoveElement(Document document, ElementId elementToMove, XYZ translation) =>
-            document.GetElement(elementToMove)?.Location?.Move(translation);
-
-        public static void MoveElements(Document document, ICollection<ElementId> elementsToMove, XYZ translation)
-        {
-            foreach (var id in elementsToMove) MoveElement(document, id, translation);
         }
     }
 

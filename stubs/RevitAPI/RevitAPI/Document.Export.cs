@@ -115,8 +115,6 @@ namespace Autodesk.Revit.DB
             IsModified = false;
         }
 
-        public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
-
         /// <summary>Closes the document (saving it first to its file when asked and it has one).</summary>
         public bool Close(bool saveModified)
         {
@@ -126,8 +124,6 @@ namespace Autodesk.Revit.DB
             Application.Documents.Erase(this);
             return true;
         }
-
-        public bool Close() => Close(true);
 
         // ---------------- stand-in helpers ----------------
 

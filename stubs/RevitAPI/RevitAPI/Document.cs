@@ -53,8 +53,6 @@ namespace Autodesk.Revit.DB
         public bool IsLinked { get; set; }
         public bool IsDetached { get; set; }
         public bool IsModified { get; set; }
-        public bool IsReadOnly { get; set; }
-        public bool IsModifiable => ActiveTransactions > 0;
 
         /// <summary>Stand-in: user-visible path of the central model of a workshared document (default: PathName).</summary>
         public string CentralModelPath { get; set; }
@@ -62,9 +60,6 @@ namespace Autodesk.Revit.DB
         public Settings Settings { get; }
         public BindingMap ParameterBindings { get; }
         public Autodesk.Revit.Creation.Document Create { get; }
-
-        /// <summary>Stand-in: number of started transactions (IsModifiable). Not enforced.</summary>
-        internal int ActiveTransactions { get; set; }
 
         public Element GetElement(ElementId id)
         {
@@ -74,9 +69,6 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
 
-        public Element GetElement(string uniqueId) =>
-            uniqueId == null ? null : _order.FirstOrDefault(e => e.UniqueId == uniqueId);
-
         /// <summary>Deletes the element and the elements that depend on it; returns every deleted id.</summary>
         public ICollection<ElementId> Delete(ElementId elementId)
         {
@@ -84,15 +76,6 @@ namespace Autodesk.Revit.DB
             if (!_elements.ContainsKey(elementId))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element does not exist in the document.");
             return DeleteCore(new[] { elementId });
-        }
-
-        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
-        {
-            if (elementIds == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(elementIds));
-            foreach (var id in elementIds)
-                if (id == null || !_elements.ContainsKey(id))
-                    throw new Autodesk.Revit.Exceptions.ArgumentException("One or more elements do not exist in the document.");
-            return DeleteCore(elementIds);
         }
 
         private ICollection<ElementId> DeleteCore(IEnumerable<ElementId> ids)
@@ -136,8 +119,6 @@ namespace Autodesk.Revit.DB
 
         public void Regenerate() { }
 
-        public void AutoJoinElements() { }
-
         public Autodesk.Revit.DB.Architecture.Room GetRoomAtPoint(XYZ point) => GetRoomAtPoint(point, null);
 
         /// <summary>The room whose box (BoundingBox, base included) holds the point; phase: rooms whose
@@ -154,13 +135,6 @@ namespace Autodesk.Revit.DB
             return null;
         }
 
-        public Autodesk.Revit.DB.Mechanical.Space GetSpaceAtPoint(XYZ point)
-        {
-            foreach (var space in _order.OfType<Autodesk.Revit.DB.Mechanical.Space>())
-                if (space.IsPointInSpace(point)) return space;
-            return null;
-        }
-
         /// <summary>The central model's path of a workshared document; null otherwise.</summary>
         public ModelPath GetWorksharingCentralModelPath()
         {
@@ -169,10 +143,6 @@ namespace Autodesk.Revit.DB
             var path = string.IsNullOrEmpty(CentralModelPath) ? PathName : CentralModelPath;
             return ModelPathUtils.ConvertUserVisiblePathToModelPath(path ?? "");
         }
-
-        public string GetCloudModelPath() => null;
-
-        public bool IsValidObject => true;
 
         public void Dispose() { }
 
@@ -210,7 +180,5 @@ namespace Autodesk.Revit.DB
                 _order.Add(e);
             }
         }
-
-        internal List<Element> SnapshotElementTable() => _order.ToList();
     }
 }

@@ -54,13 +54,8 @@ namespace Autodesk.Revit.DB
 
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         public Location Location { get; set; }
-        public bool Pinned { get; set; }
-        public ElementId WorksetId { get; set; } = new ElementId(0);
         public ElementId CreatedPhaseId { get; set; } = ElementId.InvalidElementId;
-        public ElementId DemolishedPhaseId { get; set; } = ElementId.InvalidElementId;
-        public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
 
         /// <summary>Stand-in: the element's type id (GetTypeId); InvalidElementId when it has none.</summary>
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
@@ -72,17 +67,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => TypeId ?? ElementId.InvalidElementId;
 
-        public bool IsValidType(ElementId typeId) => typeId != null && Document.GetElement(typeId) is ElementType;
-
-        public ICollection<ElementId> GetValidTypes()
-        {
-            var current = Document.GetElement(GetTypeId());
-            return Document.ElementsInOrder
-                .Where(e => e is ElementType && current != null && e.GetType() == current.GetType()
-                            && (e.Category?.Id == current.Category?.Id))
-                .Select(e => e.Id).ToList();
-        }
-
         /// <summary>Changes the element's type; returns the element's id.</summary>
         public ElementId ChangeTypeId(ElementId typeId)
         {
@@ -91,42 +75,19 @@ namespace Autodesk.Revit.DB
             return Id;
         }
 
-        public static ElementId ChangeTypeId(Document document, ICollection<ElementId> elementIds, ElementId typeId)
-        {
-            foreach (var id in elementIds) document.GetElement(id)?.ChangeTypeId(typeId);
-            return typeId;
-        }
-
         public Parameter LookupParameter(string name)
         {
             if (name == null) return null;
             return AllParameters().FirstOrDefault(p => p.Definition != null && p.Definition.Name == name);
         }
 
-        public IList<Parameter> GetParameters(string name) =>
-            AllParameters().Where(p => p.Definition != null && p.Definition.Name == name).ToList();
-
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             AllParameters().FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId
                                                 && parameterId != BuiltInParameter.INVALID);
 
-        public Parameter get_Parameter(Guid guid) =>
-            AllParameters().FirstOrDefault(p => p.Definition is ExternalDefinition d && d.GUID == guid);
-
-        public Parameter get_Parameter(Definition parameterDefinition) =>
-            parameterDefinition == null ? null
-                : AllParameters().FirstOrDefault(p => ReferenceEquals(p.Definition, parameterDefinition))
-                  ?? LookupParameter(parameterDefinition.Name);
-
         public ParameterSet Parameters => new ParameterSet(AllParameters());
 
-        public IList<Parameter> GetOrderedParameters() => AllParameters().ToList();
-
         public virtual BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
-
-        public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
-            Document.DependentsOf(new HashSet<ElementId> { Id })
-                .Where(e => filter == null || filter.PassesElement(e)).Select(e => e.Id).ToList();
 
         // ---------------- stand-in helpers ----------------
 
@@ -153,9 +114,6 @@ namespace Autodesk.Revit.DB
             ParameterList.Add(p);
             return p;
         }
-
-        /// <summary>Stand-in helper: removes a parameter from the element.</summary>
-        public bool RemoveParameter(Parameter parameter) => ParameterList.Remove(parameter);
 
         /// <summary>Stand-in helper: sets Category to the document's category for the built-in category.</summary>
         public Element SetCategory(BuiltInCategory builtInCategory)

@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
     public partial class ElementId : IComparable<ElementId>, IEquatable<ElementId>
     {
         public ElementId(long id) { Value = id; }
-        public ElementId(int id) { Value = id; }
         public ElementId(BuiltInCategory builtInCategory) { Value = (long)builtInCategory; }
         public ElementId(BuiltInParameter builtInParameter) { Value = (long)builtInParameter; }
 
@@ -18,7 +17,6 @@ namespace Autodesk.Revit.DB
 
         public static ElementId InvalidElementId => new ElementId(-1L);
 
-        public int Compare(ElementId id) => CompareTo(id);
         public int CompareTo(ElementId other) => other is null ? 1 : Value.CompareTo(other.Value);
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
@@ -31,7 +29,5 @@ namespace Autodesk.Revit.DB
             return first.Equals(second);
         }
         public static bool operator !=(ElementId first, ElementId second) => !(first == second);
-        public static bool operator <(ElementId first, ElementId second) => first.CompareTo(second) < 0;
-        public static bool operator >(ElementId first, ElementId second) => first.CompareTo(second) > 0;
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Autodesk Revit's API (RevitAPI.dll): element classes (ElementType, Family, FamilySymbol, FamilyInstance,
 // Wall, WallType, HostObject, Level, Phase, Material, ParameterElement, SharedParameterElement, GraphicsStyle,
-// CurveElement, DetailCurve, ModelCurve, SpatialElement, RevitLinkInstance, RevitLinkType, CADLinkType, ImportInstance,
+// CurveElement, DetailCurve, SpatialElement, RevitLinkInstance, RevitLinkType, CADLinkType,
 // TextNote, TextNoteType, StartingViewSettings, ParameterFilterElement). This is not Revit; it is a plain in-memory
 // stand-in with the real Revit 2024/2025 signatures. Each class has a public constructor (Document document) that
 // creates the element in the document; properties Revit computes are settable here so that tests can build a model.
@@ -22,10 +22,6 @@ namespace Autodesk.Revit.DB
             set => _familyName = value;
         }
         private string _familyName;
-
-        public bool CanBeDeleted => true;
-        public bool CanBeCopied => true;
-        public bool CanBeRenamed => true;
 
         /// <summary>Copies the type under a new name (the name must not be taken by a type of the same kind).</summary>
         public virtual ElementType Duplicate(string name)
@@ -51,10 +47,7 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Whether the family can be edited (settable for tests; system-like families are not).</summary>
         public bool IsEditable { get; set; } = true;
-        public bool IsInPlace { get; set; }
-        public bool IsOwnerFamily => false;
         public Category FamilyCategory { get; set; }
-        public ElementId FamilyCategoryId => FamilyCategory?.Id ?? ElementId.InvalidElementId;
 
         public ISet<ElementId> GetFamilySymbolIds() =>
             new HashSet<ElementId>(Document.ElementsInOrder.OfType<FamilySymbol>().Where(s => s.FamilyId == Id).Select(s => s.Id));
@@ -103,8 +96,6 @@ namespace Autodesk.Revit.DB
 
         public void Activate() => IsActive = true;
 
-        public ISet<ElementId> GetFamilyTypeParameterValues(ElementId parameterId) => new HashSet<ElementId>();
-
         protected internal override bool DependsOn(ICollection<ElementId> deletedIds) =>
             base.DependsOn(deletedIds) || (FamilyId != ElementId.InvalidElementId && deletedIds.Contains(FamilyId));
     }
@@ -113,11 +104,6 @@ namespace Autodesk.Revit.DB
     public partial class Instance : Element
     {
         public Instance(Document document) : base(document) { }
-
-        public Transform GetTransform() =>
-            Location is LocationPoint lp ? Transform.CreateTranslation(lp.Point) : Transform.Identity;
-
-        public Transform GetTotalTransform() => GetTransform();
     }
 
     /// <summary>An instance of a family symbol.</summary>
@@ -156,16 +142,7 @@ namespace Autodesk.Revit.DB
             set => HostId = value?.Id ?? ElementId.InvalidElementId;
         }
 
-        public Element SuperComponent { get; set; }
-        public XYZ HandOrientation { get; set; } = XYZ.BasisX;
-        public XYZ FacingOrientation { get; set; } = XYZ.BasisY;
-        public bool HandFlipped { get; set; }
-        public bool FacingFlipped { get; set; }
-        public bool Mirrored { get; set; }
         public Autodesk.Revit.DB.Structure.StructuralType StructuralType { get; set; }
-        public Autodesk.Revit.DB.Architecture.Room Room { get; set; }
-        public Autodesk.Revit.DB.Architecture.Room FromRoom { get; set; }
-        public Autodesk.Revit.DB.Architecture.Room ToRoom { get; set; }
 
         protected internal override bool DependsOn(ICollection<ElementId> deletedIds) =>
             base.DependsOn(deletedIds) || (HostId != ElementId.InvalidElementId && deletedIds.Contains(HostId));
@@ -175,9 +152,6 @@ namespace Autodesk.Revit.DB
     public partial class HostObject : Element
     {
         public HostObject(Document document) : base(document) { }
-
-        public IList<ElementId> FindInserts(bool addRectOpenings, bool includeShadows, bool includeEmbeddedWalls, bool includeSharedEmbeddedInserts) =>
-            Document.ElementsInOrder.OfType<FamilyInstance>().Where(f => f.HostId == Id).Select(f => f.Id).ToList();
     }
 
     /// <summary>Types of host objects.</summary>
@@ -193,21 +167,11 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The type's width in feet (settable for tests).</summary>
         public double Width { get; set; }
-        public WallKind Kind { get; set; } = WallKind.Basic;
 
         protected internal override void OnCreated()
         {
             if (Category == null) SetCategory(BuiltInCategory.OST_Walls);
         }
-    }
-
-    /// <summary>Kind of wall.</summary>
-    public enum WallKind
-    {
-        Unknown = -1,
-        Basic = 0,
-        Curtain = 1,
-        Stacked = 2,
     }
 
     /// <summary>A wall.</summary>
@@ -232,7 +196,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>The exterior direction (settable for tests; real Revit computes it from the location line).</summary>
         public XYZ Orientation { get; set; } = XYZ.BasisY;
-        public bool Flipped { get; set; }
 
         protected internal override void OnCreated()
         {
@@ -247,14 +210,11 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Elevation in feet.</summary>
         public double Elevation { get; set; }
-        public double ProjectElevation => Elevation;
 
         protected internal override void OnCreated()
         {
             if (Category == null) SetCategory(BuiltInCategory.OST_Levels);
         }
-
-        public static Level Create(Document document, double elevation) => new Level(document) { Elevation = elevation };
     }
 
     /// <summary>A phase.</summary>
@@ -267,16 +227,6 @@ namespace Autodesk.Revit.DB
     public partial class Material : Element
     {
         public Material(Document document) : base(document) { }
-
-        public string MaterialClass { get; set; } = "";
-        public string MaterialCategory { get; set; } = "";
-        public int Transparency { get; set; }
-        public int Shininess { get; set; }
-        public int Smoothness { get; set; }
-
-        public static ElementId Create(Document document, string name) => new Material(document) { Name = name }.Id;
-
-        public Material Duplicate(string name) => new Material(Document) { Name = name };
 
         protected internal override void OnCreated()
         {
@@ -291,9 +241,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Stand-in: the definition behind the element (name from the element's Name when unset).</summary>
         internal Definition DefinitionCore { get; set; }
-
-        public Definition GetDefinition() =>
-            DefinitionCore ?? (DefinitionCore = new InternalDefinition(Name, SpecTypeId.String.Text, BuiltInParameter.INVALID));
 
         public override string Name
         {
@@ -311,11 +258,6 @@ namespace Autodesk.Revit.DB
     {
         public SharedParameterElement(Document document) : base(document) { }
 
-        public Guid GuidValue => (DefinitionCore as ExternalDefinition)?.GUID ?? Guid.Empty;
-
-        public static SharedParameterElement Lookup(Document document, Guid guid) =>
-            document.ElementsInOrder.OfType<SharedParameterElement>().FirstOrDefault(e => e.GuidValue == guid);
-
         public static SharedParameterElement Create(Document document, ExternalDefinition definition)
         {
             var e = new SharedParameterElement(document) { Name = definition.Name };
@@ -329,22 +271,7 @@ namespace Autodesk.Revit.DB
     {
         public GraphicsStyle(Document document) : base(document) { }
 
-        /// <summary>Stand-in: creates the style of a category (named after it).</summary>
-        public GraphicsStyle(Document document, Category category) : base(document)
-        {
-            GraphicsStyleCategory = category;
-            Name = category?.Name ?? "";
-        }
-
         public Category GraphicsStyleCategory { get; set; }
-        public GraphicsStyleType GraphicsStyleType { get; set; } = GraphicsStyleType.Projection;
-    }
-
-    /// <summary>Kind of graphics style.</summary>
-    public enum GraphicsStyleType
-    {
-        Projection = 0,
-        Cut = 1,
     }
 
     /// <summary>A curve element (model or detail line).</summary>
@@ -367,9 +294,6 @@ namespace Autodesk.Revit.DB
         /// <summary>The line style (a GraphicsStyle).</summary>
         public Element LineStyle { get; set; }
 
-        public ICollection<ElementId> GetLineStyleIds() =>
-            Document.ElementsInOrder.OfType<GraphicsStyle>().Select(g => g.Id).ToList();
-
         protected internal override void OnCreated()
         {
             if (Category == null) SetCategory(BuiltInCategory.OST_Lines);
@@ -386,12 +310,6 @@ namespace Autodesk.Revit.DB
     public partial class DetailLine : DetailCurve
     {
         public DetailLine(Document document) : base(document) { }
-    }
-
-    /// <summary>A model line.</summary>
-    public partial class ModelCurve : CurveElement
-    {
-        public ModelCurve(Document document) : base(document) { }
     }
 
     /// <summary>Base of rooms, spaces and areas.</summary>
@@ -411,11 +329,6 @@ namespace Autodesk.Revit.DB
             }
         }
         private string _number = "";
-
-        /// <summary>Area in square feet (settable for tests).</summary>
-        public double Area { get; set; }
-        public double Perimeter { get; set; }
-        public Level Level => Document.GetElement(LevelId) as Level;
     }
 
     /// <summary>An instance of a linked Revit model.</summary>
@@ -437,10 +350,7 @@ namespace Autodesk.Revit.DB
     /// <summary>Kind of path stored for an external reference.</summary>
     public enum PathType
     {
-        Relative = 0,
         Absolute = 1,
-        Server = 2,
-        Cloud = 3,
     }
 
     /// <summary>Base of link types (stand-in: holds the link's path).</summary>
@@ -461,46 +371,16 @@ namespace Autodesk.Revit.DB
     {
         public RevitLinkType(Document document) : base(document) { }
 
-        public bool IsNestedLink => false;
-
-        public static bool IsLoaded(Document document, ElementId typeId) =>
-            (document.GetElement(typeId) as RevitLinkType)?.IsLoadedCore ?? false;
-
-        public void Unload(ISaveSharedCoordinatesCallback callback) => IsLoadedCore = false;
-
         protected internal override void OnCreated()
         {
             if (Category == null) SetCategory(BuiltInCategory.OST_RvtLinks);
         }
     }
 
-    /// <summary>Callback asked when unloading a link whose coordinates changed.</summary>
-    public interface ISaveSharedCoordinatesCallback
-    {
-        SaveModifiedLinksOptions GetSaveModifiedLinksOption(RevitLinkType link);
-    }
-
-    /// <summary>What to do with modified links.</summary>
-    public enum SaveModifiedLinksOptions
-    {
-        SaveLinks = 0,
-        DoNotSaveLinks = 1,
-        Cancel = 2,
-    }
-
     /// <summary>Type of a linked or imported CAD file.</summary>
     public partial class CADLinkType : LinkTypeBase
     {
         public CADLinkType(Document document) : base(document) { }
-
-        public bool IsExternalFileReference() => !string.IsNullOrEmpty(LinkPath);
-    }
-
-    /// <summary>An instance of an imported/linked CAD file.</summary>
-    public partial class ImportInstance : Instance
-    {
-        public ImportInstance(Document document) : base(document) { }
-        public bool IsLinked { get; set; }
     }
 
     /// <summary>Base of text elements.</summary>
@@ -510,7 +390,6 @@ namespace Autodesk.Revit.DB
 
         public string Text { get; set; } = "";
         public XYZ Coord { get; set; } = XYZ.Zero;
-        public TextElementType Symbol => Document.GetElement(GetTypeId()) as TextElementType;
     }
 
     /// <summary>Base of text types.</summary>
@@ -535,8 +414,6 @@ namespace Autodesk.Revit.DB
     {
         public TextNote(Document document) : base(document) { }
 
-        public TextNoteType TextNoteType => Document.GetElement(GetTypeId()) as TextNoteType;
-
         public static TextNote Create(Document document, ElementId viewId, XYZ position, string text, ElementId typeId)
         {
             if (!(document.GetElement(viewId) is View))
@@ -559,8 +436,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId ViewId { get; set; } = ElementId.InvalidElementId;
 
-        public bool IsAcceptableStartingView(ElementId viewId) => Document.GetElement(viewId) is View;
-
         public static StartingViewSettings GetStartingViewSettings(Document doc) =>
             doc.ElementsInOrder.OfType<StartingViewSettings>().FirstOrDefault() ?? new StartingViewSettings(doc);
     }
@@ -569,9 +444,6 @@ namespace Autodesk.Revit.DB
     public partial class FilterElement : Element
     {
         public FilterElement(Document document) : base(document) { }
-
-        public static bool IsNameUnique(Document document, string name) =>
-            !document.ElementsInOrder.OfType<FilterElement>().Any(f => f.Name == name);
     }
 
     /// <summary>A view filter by categories and an element filter.</summary>
@@ -581,22 +453,6 @@ namespace Autodesk.Revit.DB
         private ElementFilter _elementFilter;
 
         public ParameterFilterElement(Document document) : base(document) { }
-
-        public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories)
-        {
-            if (!IsNameUnique(document, name))
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The name is already in use.");
-            var f = new ParameterFilterElement(document) { Name = name };
-            f.SetCategories(categories);
-            return f;
-        }
-
-        public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
-        {
-            var f = Create(document, name, categories);
-            f.SetElementFilter(elementFilter);
-            return f;
-        }
 
         public ICollection<ElementId> GetCategories() => _categories.ToList();
 
@@ -613,11 +469,5 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementFilter GetElementFilter() => _elementFilter;
-
-        public bool ClearRules()
-        {
-            _elementFilter = null;
-            return true;
-        }
     }
 }

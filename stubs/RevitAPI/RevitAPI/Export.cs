@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public ZoomType ZoomType { get; set; } = ZoomType.Zoom;
         public int ZoomPercentage { get; set; } = 100;
         public PaperPlacementType PaperPlacement { get; set; } = PaperPlacementType.Center;
-        public PageOrientationType PaperOrientation { get; set; } = PageOrientationType.Auto;
         public bool HideCropBoundaries { get; set; } = true;
         public bool HideScopeBoxes { get; set; } = true;
         public bool HideReferencePlane { get; set; } = true;
@@ -33,7 +32,6 @@ namespace Autodesk.Revit.DB
         /// <summary>True: the views placed on a sheet go into the sheet's file; false: one xref file each.</summary>
         public bool MergedViews { get; set; }
         public bool SharedCoords { get; set; }
-        public string LayerMapping { get; set; } = "";
 
         internal DWGExportOptions Copy() => (DWGExportOptions)MemberwiseClone();
     }
@@ -63,16 +61,8 @@ namespace Autodesk.Revit.DB
     public enum IFCVersion
     {
         Default = 0,
-        IFC2x2 = 1,
-        IFC2x3 = 2,
-        IFCBCA = 3,
-        IFCCOBIE = 4,
         IFC2x3CV2 = 5,
         IFC4 = 6,
-        IFC2x3FM = 7,
-        IFC4RV = 8,
-        IFC4DTV = 9,
-        IFC2x3BFM = 10,
     }
 
     public partial class IFCExportOptions
@@ -85,7 +75,6 @@ namespace Autodesk.Revit.DB
         public IFCVersion FileVersion { get; set; } = IFCVersion.Default;
         public bool WallAndColumnSplitting { get; set; }
         public bool ExportBaseQuantities { get; set; }
-        public int SpaceBoundaryLevel { get; set; }
 
         /// <summary>A named option for the IFC exporter (a later value replaces an earlier one).</summary>
         public void AddOption(string name, string value)
@@ -98,7 +87,7 @@ namespace Autodesk.Revit.DB
         public IDictionary<string, string> GetOptions() => new Dictionary<string, string>(_options);
     }
 
-    public enum NavisworksExportScope { Model = 0, View = 1, SelectedElements = 2 }
+    public enum NavisworksExportScope { Model = 0, View = 1 }
 
     public enum NavisworksCoordinates { Internal = 0, Shared = 1 }
 

@@ -31,8 +31,6 @@ namespace Autodesk.Revit.DB
         public double Offset { get; set; }
         public double Shift { get; set; }
 
-        public int SegmentCount => _segments.Count;
-
         public IList<double> GetSegments() => _segments.ToList();
 
         public void SetSegments(IList<double> segments)
@@ -55,13 +53,6 @@ namespace Autodesk.Revit.DB
             HostOrientation = hostOrientation;
         }
 
-        /// <summary>A simple pattern of one family of lines.</summary>
-        public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation, double angle, double spacing)
-            : this(name, target, hostOrientation)
-        {
-            _grids.Add(new FillGrid { Angle = angle, Offset = spacing });
-        }
-
         public FillPattern(FillPattern other)
         {
             Name = other.Name;
@@ -80,8 +71,6 @@ namespace Autodesk.Revit.DB
         public FillGrid GetFillGrid(int index) => new FillGrid(_grids[index]);
 
         public IList<FillGrid> GetFillGrids() => _grids.Select(g => new FillGrid(g)).ToList();
-
-        public void SetFillGrid(int index, FillGrid fillGrid) => _grids[index] = new FillGrid(fillGrid);
 
         public void SetFillGrids(IList<FillGrid> fillGrids)
         {

@@ -8,14 +8,11 @@ namespace Autodesk.Revit.DB
     /// <summary>A 3D point or vector.</summary>
     public partial class XYZ
     {
-        public XYZ() : this(0, 0, 0) { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-
-        public double this[int idx] => idx == 0 ? X : idx == 1 ? Y : idx == 2 ? Z : throw new ArgumentOutOfRangeException(nameof(idx));
 
         public static XYZ Zero => new XYZ(0, 0, 0);
         public static XYZ BasisX => new XYZ(1, 0, 0);
@@ -23,32 +20,15 @@ namespace Autodesk.Revit.DB
         public static XYZ BasisZ => new XYZ(0, 0, 1);
 
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public XYZ Normalize() { var l = GetLength(); return l == 0 ? Zero : this / l; }
         public double DistanceTo(XYZ source) => (this - source).GetLength();
-        public double DotProduct(XYZ source) => X * source.X + Y * source.Y + Z * source.Z;
-        public XYZ CrossProduct(XYZ source) =>
-            new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X);
-        public XYZ Add(XYZ source) => this + source;
-        public XYZ Subtract(XYZ source) => this - source;
-        public XYZ Multiply(double value) => this * value;
-        public XYZ Divide(double value) => this / value;
-        public XYZ Negate() => -this;
         public bool IsZeroLength() => GetLength() < 1e-9;
         public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, 1e-9);
         public bool IsAlmostEqualTo(XYZ source, double tolerance) => DistanceTo(source) <= tolerance;
-        public double AngleTo(XYZ source)
-        {
-            var d = GetLength() * source.GetLength();
-            if (d == 0) return 0;
-            var c = Math.Max(-1.0, Math.Min(1.0, DotProduct(source) / d));
-            return Math.Acos(c);
-        }
 
         public static XYZ operator +(XYZ left, XYZ right) => new XYZ(left.X + right.X, left.Y + right.Y, left.Z + right.Z);
         public static XYZ operator -(XYZ left, XYZ right) => new XYZ(left.X - right.X, left.Y - right.Y, left.Z - right.Z);
         public static XYZ operator -(XYZ source) => new XYZ(-source.X, -source.Y, -source.Z);
         public static XYZ operator *(XYZ left, double value) => new XYZ(left.X * value, left.Y * value, left.Z * value);
-        public static XYZ operator *(double value, XYZ right) => right * value;
         public static XYZ operator /(XYZ left, double value) => new XYZ(left.X / value, left.Y / value, left.Z / value);
 
         public override string ToString() =>
@@ -58,15 +38,8 @@ namespace Autodesk.Revit.DB
     /// <summary>A 2D point or vector.</summary>
     public partial class UV
     {
-        public UV() : this(0, 0) { }
-        public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
-        public static UV Zero => new UV(0, 0);
-        public static UV operator +(UV left, UV right) => new UV(left.U + right.U, left.V + right.V);
-        public static UV operator -(UV left, UV right) => new UV(left.U - right.U, left.V - right.V);
-        public static UV operator *(UV left, double value) => new UV(left.U * value, left.V * value);
-        public static UV operator /(UV left, double value) => new UV(left.U / value, left.V / value);
         public override string ToString() =>
             string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.000000000}, {1:0.000000000})", U, V);
     }
@@ -74,12 +47,6 @@ namespace Autodesk.Revit.DB
     /// <summary>An axis-aligned 3D box.</summary>
     public partial class BoundingBoxXYZ : APIObject
     {
-        public BoundingBoxXYZ()
-        {
-            Min = XYZ.Zero;
-            Max = XYZ.Zero;
-        }
-
         /// <summary>Stand-in convenience constructor.</summary>
         public BoundingBoxXYZ(XYZ min, XYZ max)
         {
@@ -89,8 +56,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Min { get; set; }
         public XYZ Max { get; set; }
-        public Transform Transform { get; set; } = Transform.Identity;
-        public bool Enabled { get; set; } = true;
 
         /// <summary>Stand-in: whether the point lies in the box (faces included).</summary>
         internal bool Contains(XYZ p) =>
@@ -101,12 +66,6 @@ namespace Autodesk.Revit.DB
     /// <summary>An axis-aligned 2D box.</summary>
     public partial class BoundingBoxUV : APIObject
     {
-        public BoundingBoxUV() { Min = UV.Zero; Max = UV.Zero; }
-        public BoundingBoxUV(double minU, double minV, double maxU, double maxV)
-        {
-            Min = new UV(minU, minV);
-            Max = new UV(maxU, maxV);
-        }
         public UV Min { get; set; }
         public UV Max { get; set; }
     }
@@ -114,14 +73,6 @@ namespace Autodesk.Revit.DB
     /// <summary>An affine transform (rotation part as basis vectors, plus origin).</summary>
     public partial class Transform : APIObject
     {
-        public Transform(Transform source)
-        {
-            Origin = source.Origin;
-            BasisX = source.BasisX;
-            BasisY = source.BasisY;
-            BasisZ = source.BasisZ;
-        }
-
         private Transform() { }
 
         public static Transform Identity => new Transform
@@ -148,9 +99,6 @@ namespace Autodesk.Revit.DB
             Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY)
             && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
 
-        public bool IsTranslation =>
-            BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
 
         public XYZ OfVector(XYZ vec) => BasisX * vec.X + BasisY * vec.Y + BasisZ * vec.Z;
@@ -165,8 +113,6 @@ namespace Autodesk.Revit.DB
         public abstract XYZ Evaluate(double parameter, bool normalized);
 
         public abstract double Length { get; }
-
-        public bool IsBound => true;
 
         public abstract Curve CreateTransformed(Transform transform);
     }
@@ -190,9 +136,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("Curve length is too small for Revit's tolerance.");
             return new Line(endpoint1, endpoint2);
         }
-
-        public XYZ Origin => _start;
-        public XYZ Direction => (_end - _start).Normalize();
 
         public override XYZ GetEndPoint(int index) =>
             index == 0 ? _start : index == 1 ? _end : throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException(nameof(index));
@@ -258,14 +201,6 @@ namespace Autodesk.Revit.DB
             ElementId = element.Id;
         }
 
-        /// <summary>Stand-in constructor.</summary>
-        public Reference(ElementId elementId)
-        {
-            ElementId = elementId;
-        }
-
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId => ElementId.InvalidElementId;
-        public XYZ GlobalPoint { get; set; }
     }
 }

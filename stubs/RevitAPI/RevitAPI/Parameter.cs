@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
     /// <summary>How a parameter stores its value (real Revit values).</summary>
     public enum StorageType
     {
-        None = 0,
         Integer = 1,
         Double = 2,
         String = 3,
@@ -44,16 +43,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsShared => Definition is ExternalDefinition;
 
-        /// <summary>Shared parameters: the definition's GUID; otherwise throws as Revit does.</summary>
-        public Guid GUID
-        {
-            get
-            {
-                if (Definition is ExternalDefinition ext) return ext.GUID;
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
-            }
-        }
-
         /// <summary>Built-in parameters: the id of the BuiltInParameter; others: the id of their ParameterElement, if any.</summary>
         public ElementId Id
         {
@@ -71,8 +60,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in: the parameter was added by a parameter binding (BindingMap).</summary>
         internal bool FromBinding { get; set; }
 
-        public bool UserModifiable => !IsReadOnly;
-
         public bool Set(string value)
         {
             if (IsReadOnly || StorageType != StorageType.String) return false;
@@ -87,26 +74,9 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool Set(int value)
-        {
-            if (IsReadOnly) return false;
-            if (StorageType == StorageType.Integer) { Assign(value); return true; }
-            if (StorageType == StorageType.Double) { Assign((double)value); return true; }
-            return false;
-        }
-
-        public bool Set(ElementId value)
-        {
-            if (IsReadOnly || StorageType != StorageType.ElementId) return false;
-            Assign(value);
-            return true;
-        }
-
         public string AsString() => StorageType == StorageType.String && HasValue ? (string)_value : null;
 
         public double AsDouble() => StorageType == StorageType.Double && HasValue ? (double)_value : 0.0;
-
-        public int AsInteger() => StorageType == StorageType.Integer && HasValue ? (int)_value : 0;
 
         public ElementId AsElementId() =>
             StorageType == StorageType.ElementId && HasValue && _value != null ? (ElementId)_value : ElementId.InvalidElementId;
@@ -161,8 +131,6 @@ namespace Autodesk.Revit.DB
             HasValue = true;
         }
 
-        public bool IsValidObject => Element != null && Element.IsValidObject;
-
         public void Dispose() { }
 
         public override string ToString() => Definition?.Name ?? base.ToString();
@@ -182,11 +150,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in storage for GetDataType().</summary>
         internal ForgeTypeId DataType { get; set; }
 
-        /// <summary>Stand-in storage for GetGroupTypeId().</summary>
-        internal ForgeTypeId GroupTypeId { get; set; } = new ForgeTypeId();
-
         public ForgeTypeId GetDataType() => DataType;
-        public ForgeTypeId GetGroupTypeId() => GroupTypeId;
 
         public override string ToString() => Name;
     }
@@ -201,8 +165,6 @@ namespace Autodesk.Revit.DB
         }
 
         public BuiltInParameter BuiltInParameter { get; }
-        public bool Visible { get; internal set; } = true;
-        public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : ElementId.InvalidElementId;
     }
 
     /// <summary>Definition of a shared parameter, from a shared-parameter file.</summary>
@@ -227,39 +189,14 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> _items = new List<Parameter>();
 
-        public ParameterSet() { }
         internal ParameterSet(IEnumerable<Parameter> items) { _items.AddRange(items); }
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public bool Contains(Parameter item) => _items.Contains(item);
-        public bool Insert(Parameter item)
-        {
-            if (item == null || _items.Contains(item)) return false;
-            _items.Add(item);
-            return true;
-        }
-        public bool Erase(Parameter item) => _items.Remove(item);
-        public void Clear() => _items.Clear();
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
-        public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(_items);
-    }
-
-    /// <summary>Iterator over a ParameterSet.</summary>
-    public partial class ParameterSetIterator : APIObject, IEnumerator
-    {
-        private readonly List<Parameter> _items;
-        private int _index = -1;
-        internal ParameterSetIterator(List<Parameter> items) { _items = items; }
-        public bool MoveNext() => ++_index < _items.Count;
-        public void Reset() => _index = -1;
-        public object Current => _index >= 0 && _index < _items.Count ? _items[_index] : null;
     }
 
     /// <summary>Base of Revit's API objects.</summary>
     public partial class APIObject : IDisposable
     {
-        public virtual bool IsReadOnly => false;
         public void Dispose() { }
     }
 }

@@ -11,12 +11,11 @@ using System.Text;
 
 namespace Autodesk.Revit.DB
 {
-    public enum PrintRange { Current = 0, Visible = 1, Select = 2 }
+    public enum PrintRange { Current = 0 }
     public enum ZoomType { FitToPage = 0, Zoom = 1 }
-    public enum PaperPlacementType { Center = 0, LowerLeft = 1, Margins = 2 }
-    public enum PageOrientationType { Portrait = 0, Landscape = 1, Auto = 2 }
+    public enum PaperPlacementType { Center = 0 }
+    public enum PageOrientationType { Portrait = 0, Landscape = 1 }
     public enum ColorDepthType { BlackLine = 0, GrayScale = 1, Color = 2 }
-    public enum HiddenLineViewsType { VectorProcessing = 0, RasterProcessing = 1 }
 
     /// <summary>A paper size offered by the current print driver.</summary>
     public partial class PaperSize
@@ -32,9 +31,6 @@ namespace Autodesk.Revit.DB
     public partial class PaperSizeSet : IEnumerable
     {
         private readonly List<PaperSize> _sizes = new List<PaperSize>();
-
-        public int Size => _sizes.Count;
-        public bool IsEmpty => _sizes.Count == 0;
 
         /// <summary>Adds a size; false when one of that name is there already.</summary>
         public bool Insert(PaperSize item)
@@ -58,9 +54,7 @@ namespace Autodesk.Revit.DB
         public bool HideScopeBoxes { get; set; }
         public bool HideReforWorkPlanes { get; set; }
         public bool HideUnreferencedViewTags { get; set; }
-        public bool ViewLinksinBlue { get; set; }
         public ColorDepthType ColorDepth { get; set; } = ColorDepthType.Color;
-        public HiddenLineViewsType HiddenLineViews { get; set; } = HiddenLineViewsType.VectorProcessing;
         public PaperSize PaperSize { get; set; }
 
         internal PrintParameters Copy() => (PrintParameters)MemberwiseClone();
@@ -72,7 +66,6 @@ namespace Autodesk.Revit.DB
 
     public interface IPrintSetting
     {
-        string Name { get; }
         PrintParameters PrintParameters { get; }
     }
 
@@ -81,7 +74,6 @@ namespace Autodesk.Revit.DB
     {
         internal InSessionPrintSetting() { }
 
-        public string Name => "<In-Session>";
         public PrintParameters PrintParameters { get; internal set; } = new PrintParameters();
     }
 
@@ -129,9 +121,6 @@ namespace Autodesk.Revit.DB
             setting.PrintParameters = CurrentPrintSetting.PrintParameters.Copy();
             return true;
         }
-
-        /// <summary>Saves the current parameters into the current named setting (the in-session one has nowhere to go).</summary>
-        public bool Save() => CurrentPrintSetting is PrintSetting;
     }
 
     /// <summary>One print job the stand-in received (SubmittedJobs).</summary>
@@ -164,7 +153,6 @@ namespace Autodesk.Revit.DB
         public PrintSetup PrintSetup { get; }
         public bool PrintToFile { get; set; }
         public string PrintToFileName { get; set; } = "";
-        public bool CombinedFile { get; set; }
         public PaperSizeSet PaperSizes { get; } = new PaperSizeSet();
         public bool IsApplied { get; private set; }
 

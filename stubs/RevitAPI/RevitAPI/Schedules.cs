@@ -11,13 +11,13 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ScheduleHorizontalAlignment { Left = 0, Center = 1, Right = 2 }
+    public enum ScheduleHorizontalAlignment { Left = 0, Center = 1 }
 
-    public enum ScheduleFieldType { Instance = 0, ElementType = 1, Count = 2, ViewBased = 3, Formula = 4, Percentage = 5 }
+    public enum ScheduleFieldType { Instance = 0, ElementType = 1 }
 
     public enum ScheduleSortOrder { Ascending = 0, Descending = 1 }
 
-    public enum SectionType { None = -1, Header = 0, Body = 1, Summary = 2, Footer = 3 }
+    public enum SectionType { None = -1, Header = 0, Body = 1 }
 
     public enum RowHeightOverrideOptions { None = 0, All = 1, ImageRows = 2 }
 
@@ -177,8 +177,6 @@ namespace Autodesk.Revit.DB
             return document?.GetElement(ParameterId)?.Name ?? "";
         }
 
-        internal string Name => _name;
-
         public override bool Equals(object obj) =>
             obj is SchedulableField o && o.FieldType == FieldType && o.ParameterId == ParameterId && o._name == _name;
 
@@ -207,8 +205,6 @@ namespace Autodesk.Revit.DB
 
         public string GetName() => _source.GetName(_definition.Schedule.Document);
 
-        public SchedulableField GetSchedulableField() => _source;
-
         internal ScheduleField CopyFor(ScheduleDefinition definition) =>
             new ScheduleField(definition, _source, FieldId)
             {
@@ -220,8 +216,6 @@ namespace Autodesk.Revit.DB
 
     public partial class ScheduleSortGroupField
     {
-        public ScheduleSortGroupField() : this(null) { }
-
         public ScheduleSortGroupField(ScheduleFieldId fieldId) : this(fieldId, ScheduleSortOrder.Ascending) { }
 
         public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder sortOrder)
@@ -232,8 +226,6 @@ namespace Autodesk.Revit.DB
 
         public ScheduleFieldId FieldId { get; set; }
         public ScheduleSortOrder SortOrder { get; set; }
-        public bool ShowHeader { get; set; }
-        public bool ShowFooter { get; set; }
         public bool ShowBlankLine { get; set; }
 
         internal ScheduleSortGroupField Copy() => (ScheduleSortGroupField)MemberwiseClone();
@@ -283,9 +275,6 @@ namespace Autodesk.Revit.DB
             return field;
         }
 
-        public ScheduleField AddField(ScheduleFieldType fieldType, ElementId parameterId) =>
-            AddField(new SchedulableField(fieldType, parameterId));
-
         /// <summary>Removes the field and the sort/group entries that use it.</summary>
         public void RemoveField(ScheduleFieldId fieldId)
         {
@@ -331,8 +320,6 @@ namespace Autodesk.Revit.DB
             _sortGroup.Add(sortGroupField.Copy());
         }
 
-        public void ClearSortGroupFields() => _sortGroup.Clear();
-
         /// <summary>Stand-in: the instances of the schedule's category.</summary>
         internal IEnumerable<Element> ScheduledElements() =>
             Schedule.Document.ElementsInOrder.Where(e => !(e is ElementType) && !(e is View) && e.Category != null &&
@@ -369,15 +356,11 @@ namespace Autodesk.Revit.DB
 
         internal TableData(ViewSchedule schedule) { _schedule = schedule; }
 
-        public int NumberOfSections => 4;
-
         public TableSectionData GetSectionData(SectionType sectionType)
         {
             if (sectionType == SectionType.None) throw new Autodesk.Revit.Exceptions.ArgumentException("sectionType is None.");
             return new TableSectionData(_schedule, sectionType);
         }
-
-        public TableSectionData GetSectionData(int section) => GetSectionData((SectionType)section);
     }
 
     /// <summary>One section of a schedule's table; row heights are kept by the schedule (in feet). Body rows take the
@@ -396,18 +379,8 @@ namespace Autodesk.Revit.DB
         private List<string[]> Rows => _schedule.ComputeRows(_section);
 
         public int NumberOfRows => Rows.Count;
-        public int NumberOfColumns => Rows.Count == 0 ? 0 : Rows.Max(r => r.Length);
         public int FirstRowNumber => 0;
         public int LastRowNumber => NumberOfRows - 1;
-        public int FirstColumnNumber => 0;
-        public int LastColumnNumber => NumberOfColumns - 1;
-
-        public string GetCellText(int row, int column)
-        {
-            var rows = Rows;
-            if (row < 0 || row >= rows.Count) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException(nameof(row));
-            return column >= 0 && column < rows[row].Length ? rows[row][column] : "";
-        }
 
         public double GetRowHeight(int row)
         {

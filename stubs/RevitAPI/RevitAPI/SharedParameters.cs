@@ -126,12 +126,7 @@ namespace Autodesk.Revit.DB
 
         internal DefinitionGroups(DefinitionFile file) { _file = file; }
 
-        public int Size => Items.Count;
-        public bool IsEmpty => Items.Count == 0;
-
         public DefinitionGroup get_Item(string name) => Items.FirstOrDefault(g => g.Name == name);
-
-        public bool Contains(DefinitionGroup definitionGroup) => Items.Contains(definitionGroup);
 
         public DefinitionGroup Create(string name)
         {
@@ -173,12 +168,7 @@ namespace Autodesk.Revit.DB
 
         internal Definitions(DefinitionGroup group) { _group = group; }
 
-        public int Size => Items.Count;
-        public bool IsEmpty => Items.Count == 0;
-
         public Definition get_Item(string name) => Items.FirstOrDefault(d => d.Name == name);
-
-        public bool Contains(Definition definition) => Items.Contains(definition);
 
         public Definition Create(ExternalDefinitionCreationOptions option)
         {
@@ -217,10 +207,8 @@ namespace Autodesk.Revit.DB
         public string Description { get; set; } = "";
         public bool Visible { get; set; } = true;
         public bool UserModifiable { get; set; } = true;
-        public bool HideWhenNoValue { get; set; }
 
         public ForgeTypeId GetDataType() => _dataType;
-        public void SetDataType(ForgeTypeId dataType) => _dataType = dataType;
 
         public void Dispose() { }
     }

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
     public enum SheetDuplicateOption
     {
         DuplicateEmptySheet = 0,
-        DuplicateSheetWithDetailing = 1,
         DuplicateSheetWithViewsOnly = 2,
         DuplicateSheetWithViewsAndDetailing = 3,
         DuplicateSheetWithViewsAsDependent = 4,
@@ -120,42 +119,22 @@ namespace Autodesk.Revit.DB
 
     public enum ScheduleFilterType
     {
-        Equal,
-        NotEqual,
-        GreaterThan,
-        GreaterThanOrEqual,
-        LessThan,
-        LessThanOrEqual,
-        Contains,
-        NotContains,
-        BeginsWith,
-        NotBeginsWith,
-        EndsWith,
-        NotEndsWith,
-        HasParameter,
-        HasValue,
-        HasNoValue,
+        GreaterThan = 2,
     }
 
     /// <summary>A filter of a schedule on one of its fields.</summary>
     public partial class ScheduleFilter
     {
-        private object _value;
-
         public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType)
         {
             FieldId = fieldId;
             FilterType = filterType;
         }
 
-        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, string value) : this(fieldId, filterType) { _value = value; }
-        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, double value) : this(fieldId, filterType) { _value = value; }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, double value) : this(fieldId, filterType) { }
 
         public ScheduleFieldId FieldId { get; set; }
         public ScheduleFilterType FilterType { get; set; }
-
-        public string GetStringValue() => _value as string;
-        public double GetDoubleValue() => _value is double d ? d : 0.0;
 
         internal ScheduleFilter Copy() => (ScheduleFilter)MemberwiseClone();
     }

@@ -1,9 +1,8 @@
-// Stand-in for Autodesk Revit's API (RevitAPI.dll): Transaction, TransactionGroup, SubTransaction, TransactionStatus.
+// Stand-in for Autodesk Revit's API (RevitAPI.dll): Transaction, TransactionGroup, TransactionStatus.
 // This is not Revit; it is a plain in-memory stand-in with the real Revit 2024/2025 signatures.
 // Start takes a snapshot of the document (its element table, every element's fields and parameter values, the
 // parameter bindings); RollBack (or disposing a started transaction) restores it. Changes outside a transaction are
-// not refused. Commit raises Application.FailuresProcessing when the document has posted failures (see
-// Document.PostWarning in Failures.cs).
+// not refused. Commit raises Application.FailuresProcessing when the document has posted failures.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,9 +18,6 @@ namespace Autodesk.Revit.DB
         Started = 1,
         RolledBack = 2,
         Committed = 3,
-        Pending = 4,
-        Error = 5,
-        Proceed = 6,
     }
 
     /// <summary>A transaction: changes of the document that can be rolled back.</summary>
@@ -30,14 +26,12 @@ namespace Autodesk.Revit.DB
         private readonly Document _document;
         private DocumentSnapshot _snapshot;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
-        private string _name;
 
         public Transaction(Document document) : this(document, "") { }
 
         public Transaction(Document document, string name)
         {
             _document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(document));
-            _name = name ?? "";
         }
 
         public TransactionStatus Start()
@@ -46,21 +40,13 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has already been started.");
             _snapshot = DocumentSnapshot.Capture(_document);
             _status = TransactionStatus.Started;
-            _document.ActiveTransactions++;
             return _status;
-        }
-
-        public TransactionStatus Start(string transactionName)
-        {
-            _name = transactionName ?? "";
-            return Start();
         }
 
         public TransactionStatus Commit()
         {
             if (_status != TransactionStatus.Started)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
-            _document.ActiveTransactions--;
             var result = _document.Application.ProcessFailures(_document);
             if (result == FailureProcessingResult.ProceedWithRollBack || result == FailureProcessingResult.WaitForUserInput)
             {
@@ -78,7 +64,6 @@ namespace Autodesk.Revit.DB
         {
             if (_status != TransactionStatus.Started)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
-            _document.ActiveTransactions--;
             _snapshot.Restore();
             _snapshot = null;
             _status = TransactionStatus.RolledBack;
@@ -86,35 +71,11 @@ namespace Autodesk.Revit.DB
         }
 
         public TransactionStatus GetStatus() => _status;
-        public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
-        public string GetName() => _name;
-        public void SetName(string name) => _name = name ?? "";
-        public bool IsValidObject => true;
-
-        public FailureHandlingOptions GetFailureHandlingOptions() => new FailureHandlingOptions();
-        public void SetFailureHandlingOptions(FailureHandlingOptions options) { }
 
         public void Dispose()
         {
             if (_status == TransactionStatus.Started) RollBack();
         }
-    }
-
-    /// <summary>Options of failure handling at commit (kept, not used by the stand-in).</summary>
-    public partial class FailureHandlingOptions : IDisposable
-    {
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) => this;
-        public FailureHandlingOptions SetForcedModalHandling(bool forcedModalHandling) => this;
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayedMiniWarnings) => this;
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
-        public void Dispose() { }
-    }
-
-    /// <summary>Pre-processes failures at commit.</summary>
-    public interface IFailuresPreprocessor
-    {
-        FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
     }
 
     /// <summary>A group of transactions, rolled back or committed together.</summary>
@@ -123,17 +84,13 @@ namespace Autodesk.Revit.DB
         private readonly Document _document;
         private DocumentSnapshot _snapshot;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
-        private string _name;
 
         public TransactionGroup(Document document) : this(document, "") { }
 
         public TransactionGroup(Document document, string name)
         {
             _document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(document));
-            _name = name ?? "";
         }
-
-        public bool IsFailureHandlingForcedModal { get; set; }
 
         public TransactionStatus Start()
         {
@@ -142,12 +99,6 @@ namespace Autodesk.Revit.DB
             _snapshot = DocumentSnapshot.Capture(_document);
             _status = TransactionStatus.Started;
             return _status;
-        }
-
-        public TransactionStatus Start(string transGroupName)
-        {
-            _name = transGroupName ?? "";
-            return Start();
         }
 
         public TransactionStatus Commit()
@@ -159,8 +110,6 @@ namespace Autodesk.Revit.DB
             return _status;
         }
 
-        public TransactionStatus Assimilate() => Commit();
-
         public TransactionStatus RollBack()
         {
             if (_status != TransactionStatus.Started)
@@ -170,58 +119,6 @@ namespace Autodesk.Revit.DB
             _status = TransactionStatus.RolledBack;
             return _status;
         }
-
-        public TransactionStatus GetStatus() => _status;
-        public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
-        public string GetName() => _name;
-        public void SetName(string name) => _name = name ?? "";
-        public bool IsValidObject => true;
-
-        public void Dispose()
-        {
-            if (_status == TransactionStatus.Started) RollBack();
-        }
-    }
-
-    /// <summary>A sub-transaction inside a started transaction.</summary>
-    public partial class SubTransaction : IDisposable
-    {
-        private readonly Document _document;
-        private DocumentSnapshot _snapshot;
-        private TransactionStatus _status = TransactionStatus.Uninitialized;
-
-        public SubTransaction(Document document)
-        {
-            _document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(document));
-        }
-
-        public TransactionStatus Start()
-        {
-            _snapshot = DocumentSnapshot.Capture(_document);
-            return _status = TransactionStatus.Started;
-        }
-
-        public TransactionStatus Commit()
-        {
-            if (_status != TransactionStatus.Started)
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The sub-transaction has not been started.");
-            _snapshot = null;
-            return _status = TransactionStatus.Committed;
-        }
-
-        public TransactionStatus RollBack()
-        {
-            if (_status != TransactionStatus.Started)
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The sub-transaction has not been started.");
-            _snapshot.Restore();
-            _snapshot = null;
-            return _status = TransactionStatus.RolledBack;
-        }
-
-        public TransactionStatus GetStatus() => _status;
-        public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
 
         public void Dispose()
         {

@@ -15,15 +15,6 @@ namespace Autodesk.Revit.DB
         public string TypeId { get; }
 
         public bool Empty() => string.IsNullOrEmpty(TypeId);
-        public void Clear() { }
-        public bool StrictlyEquals(ForgeTypeId other) => other != null && other.TypeId == TypeId;
-        public bool SameTypeIdAs(ForgeTypeId other) => other != null && Base(other.TypeId) == Base(TypeId);
-
-        private static string Base(string id)
-        {
-            int dash = id.LastIndexOf('-');
-            return dash > 0 ? id.Substring(0, dash) : id;
-        }
 
         public bool Equals(ForgeTypeId other) => !(other is null) && other.TypeId == TypeId;
         public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
@@ -63,7 +54,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Volume => new ForgeTypeId("autodesk.spec.aec:volume-2.0.0");
         public static ForgeTypeId Angle => new ForgeTypeId("autodesk.spec.aec:angle-2.0.0");
         public static ForgeTypeId Number => new ForgeTypeId("autodesk.spec.aec:number-2.0.0");
-        public static ForgeTypeId Distance => new ForgeTypeId("autodesk.spec.aec:distance-2.0.0");
 
         /// <summary>Text specs.</summary>
         public static partial class String
@@ -96,14 +86,6 @@ namespace Autodesk.Revit.DB
     public static partial class GroupTypeId
     {
         public static ForgeTypeId Data => new ForgeTypeId("autodesk.parameter.group:data-1.0.0");
-        public static ForgeTypeId Text => new ForgeTypeId("autodesk.parameter.group:text-1.0.0");
-        public static ForgeTypeId General => new ForgeTypeId("autodesk.parameter.group:general-1.0.0");
-        public static ForgeTypeId Constraints => new ForgeTypeId("autodesk.parameter.group:constraints-1.0.0");
-        public static ForgeTypeId Geometry => new ForgeTypeId("autodesk.parameter.group:geometry-1.0.0");
-        public static ForgeTypeId IdentityData => new ForgeTypeId("autodesk.parameter.group:identityData-1.0.0");
-        public static ForgeTypeId Construction => new ForgeTypeId("autodesk.parameter.group:construction-1.0.0");
-        public static ForgeTypeId Graphics => new ForgeTypeId("autodesk.parameter.group:graphics-1.0.0");
-        public static ForgeTypeId Materials => new ForgeTypeId("autodesk.parameter.group:materials-1.0.0");
     }
 
     /// <summary>Conversions between display units and Revit's internal units.</summary>
@@ -131,13 +113,6 @@ namespace Autodesk.Revit.DB
         };
 
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
-
-        public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
-
-        public static double Convert(double value, ForgeTypeId currentUnitTypeId, ForgeTypeId desiredUnitTypeId) =>
-            ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
-
-        public static bool IsUnit(ForgeTypeId unitTypeId) => unitTypeId != null && FromInternal.ContainsKey(unitTypeId.TypeId);
 
         private static double Factor(ForgeTypeId unitTypeId)
         {

@@ -2,7 +2,7 @@
 // This is not Revit: a plain in-memory stand-in with the real Revit 2024/2025 signatures.
 // Stand-in additions (not in Revit), for tests that build a model: settable View.ViewType, IsTemplate, Outline;
 // ViewSheet.IsPlaceholder; ViewSchedule.IsInternalKeynoteSchedule/IsTitleblockRevisionSchedule;
-// ViewFamilyType.ViewFamily; BrowserOrganization.FolderParameterNames, MakeCurrentForSheets/MakeCurrentForViews.
+// ViewFamilyType.ViewFamily; BrowserOrganization.FolderParameterNames, MakeCurrentForSheets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,14 +28,10 @@ namespace Autodesk.Revit.DB
         AreaPlan = 116,
         Section = 117,
         Detail = 118,
-        CostReport = 119,
-        LoadsReport = 120,
-        PresureLossReport = 121,
         ColumnSchedule = 122,
         PanelSchedule = 123,
         Walkthrough = 124,
         Rendering = 125,
-        SystemsAnalysisReport = 126,
         Internal = 214,
     }
 
@@ -43,40 +39,17 @@ namespace Autodesk.Revit.DB
     {
         Invalid = 101,
         ThreeDimensional = 102,
-        Walkthrough = 103,
-        ImageView = 104,
-        Schedule = 105,
-        CostReport = 106,
-        Legend = 107,
-        FloorPlan = 109,
-        CeilingPlan = 110,
-        AreaPlan = 111,
-        Elevation = 112,
-        Section = 113,
-        Detail = 114,
         Drafting = 115,
-        Sheet = 116,
-        GraphicalColumnSchedule = 117,
-        PanelSchedule = 118,
-        StructuralPlan = 119,
     }
 
     public enum ViewDuplicateOption { Duplicate = 0, AsDependent = 1, WithDetailing = 2 }
 
-    public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
+    public enum ViewDetailLevel { Coarse = 1, Medium = 2, Fine = 3 }
 
     public enum DisplayStyle
     {
-        Undefined = 0,
-        Wireframe = 1,
         HLR = 2,
         Shading = 3,
-        ShadingWithEdges = 4,
-        Rendering = 5,
-        Realistic = 6,
-        FlatColors = 7,
-        RealisticWithEdges = 8,
-        Raytrace = 9,
     }
 
     public partial class View : Element
@@ -117,11 +90,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The category cannot be hidden in this view.");
             if (hide) _hiddenCategories.Add(categoryId); else _hiddenCategories.Remove(categoryId);
         }
-
-        public bool GetCategoryHidden(ElementId categoryId) => _hiddenCategories.Contains(categoryId);
-
-        /// <summary>For a dependent view, the view it depends on; otherwise InvalidElementId.</summary>
-        public ElementId GetPrimaryViewId() => PrimaryViewId ?? ElementId.InvalidElementId;
 
         internal ElementId PrimaryViewId { get; set; }
 
@@ -252,9 +220,6 @@ namespace Autodesk.Revit.DB
         /// <summary>The views placed on the sheet by viewports.</summary>
         public ISet<ElementId> GetAllPlacedViews() =>
             new HashSet<ElementId>(Document.ElementsInOrder.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
-
-        public ICollection<ElementId> GetAllViewports() =>
-            Document.ElementsInOrder.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
     }
 
     public partial class ViewDrafting : View
@@ -293,8 +258,6 @@ namespace Autodesk.Revit.DB
             ViewType = ViewType.ThreeD;
         }
 
-        public bool IsPerspective { get; set; }
-
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
             ViewDrafting.RequireFamily(document, viewFamilyTypeId, ViewFamily.ThreeDimensional);
@@ -322,8 +285,6 @@ namespace Autodesk.Revit.DB
         private XYZ _center;
 
         public XYZ GetBoxCenter() => _center;
-
-        public void SetBoxCenter(XYZ point) => _center = point;
 
         /// <summary>As in Revit: the sheet must be a sheet, the view a placeable view (not a sheet, schedule or template)
         /// that is not yet on a sheet (legends may be on many).</summary>
@@ -414,9 +375,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Stand-in helper: make this the organization of the sheets (Revit: chosen in the browser's settings).</summary>
         public void MakeCurrentForSheets() => Document.CurrentSheetsOrganizationId = Id;
-
-        /// <summary>Stand-in helper: make this the organization of the views.</summary>
-        public void MakeCurrentForViews() => Document.CurrentViewsOrganizationId = Id;
 
         public static BrowserOrganization GetCurrentBrowserOrganizationForSheets(Document document) =>
             document.GetElement(document.CurrentSheetsOrganizationId) as BrowserOrganization;

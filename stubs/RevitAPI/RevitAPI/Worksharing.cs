@@ -1,7 +1,7 @@
 // Stand-in for Autodesk Revit's API (RevitAPI.dll): ModelPath, FilePath, ServerPath, ModelPathUtils, WorksharingUtils,
 // WorksharingTooltipInfo, CheckoutStatus, BasicFileInfo, OpenOptions, DetachFromCentralOption, WorksetConfiguration,
 // WorksetConfigurationOption, SaveAsOptions, WorksharingSaveAsOptions, TransmissionData, ExternalFileReference,
-// ExternalFileReferenceType, LinkedFileStatus. This is not Revit; it is a plain stand-in with the real Revit
+// ExternalFileReferenceType. This is not Revit; it is a plain stand-in with the real Revit
 // 2024/2025 signatures, working on the stand-in's model files (DocumentFile.cs).
 // Stand-in addition: WorksharingUtils.SetElementOwner(document, elementId, owner) records who has borrowed an element.
 using System;
@@ -23,9 +23,6 @@ namespace Autodesk.Revit.DB
         internal string UserVisiblePath { get; }
 
         public bool ServerPath { get; }
-        public bool CloudPath => false;
-        public bool Empty => string.IsNullOrEmpty(UserVisiblePath);
-        public string CentralServer => ServerPath ? UserVisiblePath.Substring(6).Split('/', '\\').FirstOrDefault() ?? "" : "";
 
         public int Compare(ModelPath other) => string.Compare(UserVisiblePath, other?.UserVisiblePath, StringComparison.OrdinalIgnoreCase);
         public override bool Equals(object obj) => obj is ModelPath m && Compare(m) == 0;
@@ -43,9 +40,6 @@ namespace Autodesk.Revit.DB
     /// <summary>Path of a Revit Server model ("RSN://server/folder/model.rvt").</summary>
     public partial class ServerPath : ModelPath
     {
-        public ServerPath(string centralServer, string path)
-            : base("RSN://" + centralServer + "/" + (path ?? "").TrimStart('/'), true) { }
-
         internal ServerPath(string userVisiblePath) : base(userVisiblePath, true) { }
     }
 
@@ -64,9 +58,6 @@ namespace Autodesk.Revit.DB
             if (path == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(path));
             return path.UserVisiblePath;
         }
-
-        public static bool IsValidUserVisibleFullServerPath(string strPath) =>
-            strPath != null && strPath.StartsWith("RSN://", StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>Ownership of an element in a workshared model.</summary>
@@ -139,8 +130,6 @@ namespace Autodesk.Revit.DB
             if (string.IsNullOrEmpty(file.HeadValue("central"))) file.Head["central"] = Path.GetFullPath(src);
             file.Save(dst);
         }
-
-        public static bool IsWorksharingEnabled(Document document) => document.IsWorkshared;
     }
 
     public partial class Document
@@ -179,7 +168,6 @@ namespace Autodesk.Revit.DB
         public string CentralPath { get; private set; }
         public string Format { get; private set; }
         public string Username { get; private set; }
-        public bool IsSavedInCurrentVersion => true;
         public void Dispose() { }
     }
 
@@ -195,38 +183,26 @@ namespace Autodesk.Revit.DB
     /// <summary>Which worksets to open.</summary>
     public enum WorksetConfigurationOption
     {
-        OpenAllWorksets = 0,
         CloseAllWorksets = 1,
-        OpenLastViewed = 2,
     }
 
     /// <summary>Worksets to open.</summary>
     public partial class WorksetConfiguration : IDisposable
     {
-        public WorksetConfiguration() : this(WorksetConfigurationOption.OpenAllWorksets) { }
-        public WorksetConfiguration(WorksetConfigurationOption option) { Option = option; }
+        public WorksetConfiguration(WorksetConfigurationOption option) { }
 
-        /// <summary>Stand-in: the option given.</summary>
-        public WorksetConfigurationOption Option { get; }
         public void Dispose() { }
     }
 
     /// <summary>Options of Application.OpenDocumentFile.</summary>
     public partial class OpenOptions : IDisposable
     {
-        private WorksetConfiguration _worksets = new WorksetConfiguration();
-
         public OpenOptions() { }
 
         public DetachFromCentralOption DetachFromCentralOption { get; set; } = DetachFromCentralOption.DoNotDetach;
         public bool Audit { get; set; }
-        public bool AllowOpeningLocalByWrongUser { get; set; }
-        public bool IgnoreExtensibleStorageSchemaConflict { get; set; }
 
-        public void SetOpenWorksetsConfiguration(WorksetConfiguration openWorksetConfiguration) =>
-            _worksets = openWorksetConfiguration ?? new WorksetConfiguration();
-
-        public WorksetConfiguration GetOpenWorksetsConfiguration() => _worksets;
+        public void SetOpenWorksetsConfiguration(WorksetConfiguration openWorksetConfiguration) { }
 
         public void Dispose() { }
     }
@@ -234,17 +210,12 @@ namespace Autodesk.Revit.DB
     /// <summary>Options of Document.SaveAs.</summary>
     public partial class SaveAsOptions : IDisposable
     {
-        private WorksharingSaveAsOptions _worksharing;
-
         public SaveAsOptions() { }
 
         public bool OverwriteExistingFile { get; set; }
         public bool Compact { get; set; }
-        public int MaximumBackups { get; set; } = 20;
-        public ElementId PreviewViewId { get; set; } = ElementId.InvalidElementId;
 
-        public void SetWorksharingOptions(WorksharingSaveAsOptions worksharingOptions) => _worksharing = worksharingOptions;
-        public WorksharingSaveAsOptions GetWorksharingOptions() => _worksharing;
+        public void SetWorksharingOptions(WorksharingSaveAsOptions worksharingOptions) { }
 
         public void Dispose() { }
     }
@@ -255,45 +226,15 @@ namespace Autodesk.Revit.DB
         public WorksharingSaveAsOptions() { }
 
         public bool SaveAsCentral { get; set; }
-        public bool ClearTransmitted { get; set; }
-        public SimpleWorksetConfiguration OpenWorksetsDefault { get; set; } = SimpleWorksetConfiguration.AskUserToSpecify;
 
         public void Dispose() { }
-    }
-
-    /// <summary>Default worksets to open of a new central model.</summary>
-    public enum SimpleWorksetConfiguration
-    {
-        AllWorksets = 0,
-        LastViewed = 1,
-        AskUserToSpecify = 2,
-        AllEditable = 3,
     }
 
     /// <summary>Kind of external file reference.</summary>
     public enum ExternalFileReferenceType
     {
         CADLink = 0,
-        DWFMarkup = 1,
-        Decal = 2,
         RevitLink = 3,
-        KeynoteTable = 4,
-        AssemblyCodeTable = 5,
-        PointCloud = 6,
-        RenderingAsset = 7,
-    }
-
-    /// <summary>Status of a linked file.</summary>
-    public enum LinkedFileStatus
-    {
-        Loaded = 0,
-        NotFound = 1,
-        Unloaded = 2,
-        Invalid = 3,
-        InClosedWorkset = 4,
-        LocallyUnloaded = 5,
-        Imported = 6,
-        NotLoaded = 7,
     }
 
     /// <summary>An external file reference (a link) recorded in a model file.</summary>
@@ -303,23 +244,17 @@ namespace Autodesk.Revit.DB
 
         internal ExternalFileReference(ElementId referencingId, ExternalFileReferenceType type, ModelPath path, PathType pathType, bool loaded)
         {
-            ReferencingId = referencingId;
             ExternalFileReferenceType = type;
             _path = path;
             PathType = pathType;
             IsLoaded = loaded;
         }
 
-        internal ElementId ReferencingId { get; }
         internal bool IsLoaded { get; }
 
         public ExternalFileReferenceType ExternalFileReferenceType { get; }
         public PathType PathType { get; }
         public ModelPath GetPath() => _path;
-        public ModelPath GetAbsolutePath() => _path;
-        public ElementId GetReferencingId() => ReferencingId;
-        public LinkedFileStatus GetLinkedFileStatus() => IsLoaded ? LinkedFileStatus.Loaded : LinkedFileStatus.Unloaded;
-        public bool IsValidObject => true;
         public void Dispose() { }
     }
 
@@ -336,7 +271,6 @@ namespace Autodesk.Revit.DB
 
         public bool IsTransmitted { get; set; }
         public string UserData { get; set; } = "";
-        public int Version => 1;
 
         /// <summary>Reads the transmission data of a stand-in model file; null when the file is not one.</summary>
         public static TransmissionData ReadTransmissionData(ModelPath path)
@@ -380,15 +314,10 @@ namespace Autodesk.Revit.DB
             f.Save(file);
         }
 
-        public static bool IsDocumentTransmitted(ModelPath filePath) => ReadTransmissionData(filePath)?.IsTransmitted ?? false;
-
         public ICollection<ElementId> GetAllExternalFileReferenceIds() => _lastSaved.Keys.ToList();
 
         public ExternalFileReference GetLastSavedReferenceData(ElementId elemId) =>
             _lastSaved.TryGetValue(elemId, out var r) ? r : throw new Autodesk.Revit.Exceptions.ArgumentException("No such external reference.");
-
-        public ExternalFileReference GetDesiredReferenceData(ElementId elemId) =>
-            _desired.TryGetValue(elemId, out var r) ? r : throw new Autodesk.Revit.Exceptions.ArgumentException("No such external reference.");
 
         public void SetDesiredReferenceData(ElementId elemId, ModelPath path, PathType pathType, bool shouldLoad)
         {
