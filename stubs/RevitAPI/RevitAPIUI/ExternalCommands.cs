@@ -39,8 +39,5 @@ namespace Autodesk.Revit.UI
         }
 
         public UIApplication Application { get; }
-
-        public System.Collections.Generic.IDictionary<string, string> JournalData { get; } =
-            new System.Collections.Generic.Dictionary<string, string>();
     }
 }

@@ -15,9 +15,7 @@ namespace Autodesk.Revit.UI
     public enum ExternalEventRequest
     {
         Accepted = 0,
-        Pending = 1,
         Denied = 2,
-        TimedOut = 3,
     }
 
     public partial class ExternalEvent : IDisposable
@@ -37,8 +35,6 @@ namespace Autodesk.Revit.UI
             if (handler == null) throw new ArgumentNullException(nameof(handler));
             return new ExternalEvent(handler);
         }
-
-        public bool IsPending => false;
 
         /// <summary>Runs the handler now (stand-in; see the file's header). Denied once disposed.</summary>
         public ExternalEventRequest Raise()

@@ -60,8 +60,6 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; set; }
         public string Title { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
 
         /// <summary>Stand-in helper: how many items were added as stacks (of 2 or 3).</summary>
         public int StackCount { get; private set; }
@@ -75,18 +73,9 @@ namespace Autodesk.Revit.UI
             return item;
         }
 
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2)
-        {
-            return AddStack(item1, item2);
-        }
-
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3)
         {
             return AddStack(item1, item2, item3);
-        }
-
-        public void AddSeparator()
-        {
         }
 
         private IList<RibbonItem> AddStack(params RibbonItemData[] data)
@@ -123,8 +112,6 @@ namespace Autodesk.Revit.UI
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
     }
 
     public partial class RibbonButton : RibbonItem

@@ -16,13 +16,7 @@ namespace Autodesk.Revit.UI.Selection
 
     public enum ObjectType
     {
-        Nothing = 0,
         Element = 1,
-        PointOnElement = 2,
-        Edge = 3,
-        Face = 4,
-        LinkedElement = 5,
-        Subelement = 6,
     }
 
     public partial class Selection
@@ -44,12 +38,6 @@ namespace Autodesk.Revit.UI.Selection
         {
             _ids = elementIds == null ? new List<ElementId>() : elementIds.Distinct().ToList();
         }
-
-        public Reference PickObject(ObjectType objectType) => PickObject(objectType, null, null);
-
-        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
-
-        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter) => PickObject(objectType, selectionFilter, null);
 
         /// <summary>Returns the next preset pick that the filter allows (Revit does not let the user pick others);
         /// none left means the user pressed Esc.</summary>

@@ -10,25 +10,16 @@ namespace Autodesk.Revit.UI
         None = 0,
         Ok = 1,
         Cancel = 2,
-        Retry = 4,
         Yes = 6,
-        No = 7,
         Close = 8,
-        CommandLink1 = 1001,
-        CommandLink2 = 1002,
-        CommandLink3 = 1003,
-        CommandLink4 = 1004,
     }
 
     [Flags]
     public enum TaskDialogCommonButtons
     {
-        None = 0,
         Ok = 1,
         Yes = 2,
-        No = 4,
         Cancel = 8,
-        Retry = 16,
         Close = 32,
     }
 
@@ -53,11 +44,6 @@ namespace Autodesk.Revit.UI
         public static TaskDialogResult Show(string title, string mainInstruction)
         {
             return new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
-        }
-
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons)
-        {
-            return new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
         }
 
         /// <summary>Records and prints the dialog; the answer is the default button, else the first common button

@@ -26,13 +26,6 @@ namespace Autodesk.Revit.UI
 
         public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
 
-        /// <summary>Stand-in helper: what Revit does before showing a dialog; returns the result a handler chose, if any.</summary>
-        public int? RaiseDialogBoxShowing(DialogBoxShowingEventArgs args)
-        {
-            DialogBoxShowing?.Invoke(this, args);
-            return args.OverriddenResult;
-        }
-
         public List<RibbonPanel> GetRibbonPanels(string tabName)
         {
             return RibbonStore.GetPanels(tabName);
