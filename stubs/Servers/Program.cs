@@ -111,12 +111,6 @@ namespace StubServers
                 foreach (var field in JsonConvert.DeserializeObject<Dictionary<string, object>>(Encoding.UTF8.GetString(body)))
                     call[field.Key] = field.Value;
             }
-            else
-            {
-                var form = System.Web.HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body) + "&" + context.Request.Url.Query.TrimStart('?'));
-                foreach (string key in form.AllKeys.Where(k => !string.IsNullOrEmpty(k)))
-                    call[key] = form[key];
-            }
             string dir = Path.Combine(_data, "telegram");
             Directory.CreateDirectory(dir);
             File.AppendAllText(Path.Combine(dir, "calls.jsonl"), JsonConvert.SerializeObject(call) + "\n");

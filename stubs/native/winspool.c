@@ -12,7 +12,7 @@ typedef struct {
     uint32_t ImageableAreaLeft, ImageableAreaTop, ImageableAreaRight, ImageableAreaBottom;
 } FORM_INFO_1;
 
-typedef struct Form { char *name; uint32_t width, height; struct Form *next; } Form;
+typedef struct Form { char *name; struct Form *next; } Form;
 typedef struct Printer { char *name; Form *forms; struct Printer *next; } Printer;
 
 static Printer *printers;
@@ -46,8 +46,6 @@ int AddForm(void *handle, uint32_t level, const FORM_INFO_1 *form)
         if (strcmp(f->name, form->pName) == 0) return 0; /* ERROR_FILE_EXISTS */
     Form *f = calloc(1, sizeof *f);
     f->name = strdup(form->pName);
-    f->width = form->SizeWidth;
-    f->height = form->SizeHeight;
     f->next = p->forms;
     p->forms = f;
     return 1;
