@@ -67,23 +67,6 @@ namespace Autodesk.Revit.ApplicationServices
             return doc;
         }
 
-        /// <summary>Stand-in: processes the document's posted failures at commit, raising FailuresProcessing.</summary>
-        internal FailureProcessingResult ProcessFailures(Document document)
-        {
-            if (document.PendingFailures.Count == 0) return FailureProcessingResult.Continue;
-            var accessor = new FailuresAccessor(document, document.PendingFailures.ToList());
-            var result = FailureProcessingResult.Continue;
-            var handlers = FailuresProcessing;
-            if (handlers != null)
-            {
-                var args = new FailuresProcessingEventArgs(accessor);
-                handlers(this, args);
-                result = args.GetProcessingResult();
-            }
-            document.PendingFailures.Clear();
-            return result;
-        }
-
         public void Dispose() { }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Autodesk Revit's API (RevitAPI.dll): FailuresAccessor, FailureMessageAccessor, FailureSeverity,
 // FailureProcessingResult, and the DB.Events failure-processing arguments. This is not Revit; it is a plain in-memory
-// stand-in with the real Revit 2024/2025 signatures.
+// stand-in with the real Revit 2024/2025 signatures. No failures are posted here, so
+// Application.FailuresProcessing is never raised; the types let the add-in's handler compile.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,8 +18,6 @@ namespace Autodesk.Revit.DB
     public enum FailureProcessingResult
     {
         Continue = 0,
-        ProceedWithRollBack = 1,
-        WaitForUserInput = 3,
     }
 
     /// <summary>A failure posted in a transaction.</summary>
@@ -50,12 +49,6 @@ namespace Autodesk.Revit.DB
         }
 
         public void Dispose() { }
-    }
-
-    public partial class Document
-    {
-        /// <summary>Stand-in: failures posted and not yet processed by a commit.</summary>
-        internal List<FailureMessageAccessor> PendingFailures { get; } = new List<FailureMessageAccessor>();
     }
 }
 

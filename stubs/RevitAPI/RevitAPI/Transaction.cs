@@ -2,7 +2,7 @@
 // This is not Revit; it is a plain in-memory stand-in with the real Revit 2024/2025 signatures.
 // Start takes a snapshot of the document (its element table, every element's fields and parameter values, the
 // parameter bindings); RollBack (or disposing a started transaction) restores it. Changes outside a transaction are
-// not refused. Commit raises Application.FailuresProcessing when the document has posted failures.
+// not refused.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,13 +47,6 @@ namespace Autodesk.Revit.DB
         {
             if (_status != TransactionStatus.Started)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
-            var result = _document.Application.ProcessFailures(_document);
-            if (result == FailureProcessingResult.ProceedWithRollBack || result == FailureProcessingResult.WaitForUserInput)
-            {
-                _snapshot.Restore();
-                _status = TransactionStatus.RolledBack;
-                return _status;
-            }
             _snapshot = null;
             _status = TransactionStatus.Committed;
             _document.IsModified = true;
