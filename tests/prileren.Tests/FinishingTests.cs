@@ -18,7 +18,7 @@ namespace prileren.Tests
         private readonly Document _doc = new Document();
 
         [Fact]
-        public void RoomNumber_FinishWallsAndFloorGetTheirOwnRoomsNumber()
+        public void RoomNumber_FinishWallsFloorAndCeilingGetTheirOwnRoomsNumber()
         {
             NewRoom("101");
             NewRoom("102", new XYZ(20.5, 0, 0), new XYZ(40.5, 10, 10)); // beside, behind a 0.5 ft partition
@@ -30,12 +30,13 @@ namespace prileren.Tests
             var lining101 = FinishWall(finishType, new XYZ(19.95, 10, 0), new XYZ(19.95, 0, 0), XYZ.BasisX);
             var lining102 = FinishWall(finishType, new XYZ(20.55, 0, 0), new XYZ(20.55, 10, 0), -XYZ.BasisX);
             var floor = FinishBox(NewType(BuiltInCategory.OST_Floors, "Отделка"), XYZ.Zero, new XYZ(20, 10, 0.1));
+            var ceiling = FinishBox(NewType(BuiltInCategory.OST_Ceilings, "Отделка"), new XYZ(0, 0, 10), new XYZ(20, 10, 10.1)); // room 101 ends at it
 
-            var settings = TransferSettings(BuiltInCategory.OST_Walls, BuiltInCategory.OST_Floors);
-            Assert.Equal("Готово! Обновлено элементов: 4",
+            var settings = TransferSettings(BuiltInCategory.OST_Walls, BuiltInCategory.OST_Floors, BuiltInCategory.OST_Ceilings);
+            Assert.Equal("Готово! Обновлено элементов: 5",
                 Run(app => new FinishTransferLogic().ExecuteTransfer(app.ActiveUIDocument.Document, settings)));
-            Assert.Equal(new[] { "101", "101", "102", "101" },
-                new[] { finish, lining101, lining102, floor }.Select(e => e.LookupParameter(RoomNo).AsString()));
+            Assert.Equal(new[] { "101", "101", "102", "101", "101" },
+                new[] { finish, lining101, lining102, floor, ceiling }.Select(e => e.LookupParameter(RoomNo).AsString()));
             Assert.Null(other.LookupParameter(RoomNo).AsString());
         }
 

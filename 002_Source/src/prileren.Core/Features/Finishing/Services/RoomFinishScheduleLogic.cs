@@ -212,7 +212,7 @@ namespace prileren.Core.Features.Finishing.Services
                     {
                         tr3.Start();
                         scheduleCreated = CreateFinishSchedule(doc, settings);
-                        tr3.Commit();
+                        if (scheduleCreated) tr3.Commit(); else tr3.RollBack();
                     }
                 }
 

@@ -275,7 +275,7 @@ namespace prileren.Core.Features.SheetExport.Services
                     {
                         CenterPrintAreaToTitleBlock(tuple.Item1);
                     }
-                    _doc.Export(outputFolder, sheetIds, options);
+                    if (!_doc.Export(outputFolder, sheetIds, options)) throw new InvalidOperationException("Revit не выполнил экспорт листов");
                     t.RollBack();
                 }
 
@@ -445,7 +445,7 @@ namespace prileren.Core.Features.SheetExport.Services
             {
                 string args = "-noProgress -join -profile \"default/good\" -outputFile \"" + output + "\" " + string.Join(" ", files.Select(f => "\"" + f + "\""));
                 var psi = new System.Diagnostics.ProcessStartInfo(pdf24!, args) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden };
-                System.Diagnostics.Process.Start(psi)?.WaitForExit();
+                using (var process = System.Diagnostics.Process.Start(psi)) process?.WaitForExit();
                 Thread.Sleep(500);
                 return File.Exists(output);
             }

@@ -144,7 +144,7 @@ namespace prileren.Core.Features.Finishing.Services
             }
             else if (catId == (int)BuiltInCategory.OST_Ceilings)
             {
-                double topZ = bbox.Max.Z;
+                double bottomZ = bbox.Min.Z;
                 double step = 2.0; 
                 XYZ[] relativePoints = new XYZ[] { 
                     new XYZ(0,0,0), new XYZ(step,0,0), new XYZ(-step,0,0), 
@@ -153,8 +153,8 @@ namespace prileren.Core.Features.Finishing.Services
 
                 foreach (var rp in relativePoints)
                 {
-                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, topZ + 1.0));
-                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, topZ + 3.0));
+                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, bottomZ - 1.0));
+                    checkPoints.Add(new XYZ(centerPoint.X + rp.X, centerPoint.Y + rp.Y, bottomZ - 3.0));
                 }
             }
             else if (catId == (int)BuiltInCategory.OST_Floors)
