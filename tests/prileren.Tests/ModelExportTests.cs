@@ -55,6 +55,17 @@ namespace prileren.Tests
             // the workshared model was opened detached: its copy no longer names the central model
             Assert.NotEqual("", BasicFileInfo.Extract(kr).CentralPath);
             Assert.Equal("", BasicFileInfo.Extract(Path.Combine(outDir, "KR.rvt")).CentralPath);
+
+            // IFC ZIP; a model without a 3D view type gets no NWC and IFC, and the summary says why
+            string el = Model(Dir("models"), "EL", view3D: false), zipDir = Dir("zip");
+            vm.AddDroppedFiles(new[] { el });
+            p.IfcFileType = 2;
+            foreach (var m in p.Models) { m.IsEnabled = m.ModelPath != kr; m.SavePath = m.SavePathNwc = m.SavePathIfc = zipDir; }
+            summary = service.Export(Config(vm));
+            Assert.StartsWith("EL: 3D View Error: ", Assert.Single(summary.Errors));
+            Assert.Equal((2, 1, 1), (summary.RvtExported, summary.NwcExported, summary.IfcExported));
+            Assert.Equal(new[] { "AR.ifczip", "AR.nwc", "AR.rvt", "EL.rvt" },
+                Directory.GetFiles(zipDir).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
         }
 
         [Fact]
@@ -65,6 +76,12 @@ namespace prileren.Tests
                 new ViewSchedule(d) { Name = "Двери" };
                 new ViewSchedule(d) { Name = "Окна" };
                 new View(d) { ViewType = ViewType.ColumnSchedule, Name = "Колонны" };
+                new View3D(d) { Name = "Навис" };
+                var kept = new ViewSheet(d) { Name = "Планы", SheetNumber = "А-1" };
+                new ViewSheet(d) { Name = "Фасады", SheetNumber = "А-2" };
+                var set = new ViewSet();
+                set.Insert(kept);
+                new ViewSheetSet(d) { Name = "Для заказчика", Views = set };
             });
             var service = Service();
             var vm = new BatchExportViewModel(service, "2024");
@@ -72,11 +89,16 @@ namespace prileren.Tests
             var p = vm.SelectedProject;
             p.RvtForTransmit = true;
             p.CleanupSettings.KeepSchedules = "Окна";
+            // 3D views and sheets go, but the sheets of the kept set; the NWC is made before, from the chosen 3D view
+            p.CleanupSettings.Remove3DViews = p.CleanupSettings.RemoveAllSheets = true;
+            p.CleanupSettings.KeepPublishSets = "Для заказчика";
+            p.ExportNwc = true;
+            p.Models[0].ExportViewName = "Навис";
 
             foreach (var (schedules, columns) in new[] { (true, false), (false, true) })
             {
                 string outDir = Dir($"out-{schedules}");
-                p.Models[0].SavePath = outDir;
+                p.Models[0].SavePath = p.Models[0].SavePathNwc = outDir;
                 p.CleanupSettings.RemoveSchedules = schedules;
                 p.CleanupSettings.RemoveColumnSchedules = columns;
                 var task = Config(vm);
@@ -89,6 +111,8 @@ namespace prileren.Tests
                 Assert.Contains("Окна", views);
                 Assert.Equal(!columns, views.Contains("Колонны"));
                 Assert.Contains("bim-helper_Exported", views);
+                Assert.Equal((true, false, false), (views.Contains("Планы"), views.Contains("Фасады"), views.Contains("Навис")));
+                Assert.Contains("View: Навис", File.ReadAllText(Path.Combine(outDir, "AR.nwc")));
             }
         }
 
@@ -199,13 +223,14 @@ namespace prileren.Tests
         private static object Private(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
 
-        /// <summary>A model file written by the stand-in, with the view types the export needs (3D, drafting, text type);
+        /// <summary>A model file written by the stand-in, with the view types the export needs (3D unless view3D is false,
+        /// drafting, text type);
         /// central: null for a model without worksharing, "" for a central model, else the central it names.</summary>
-        private static string Model(string folder, string name, string central = null, Action<Document> fill = null)
+        private static string Model(string folder, string name, string central = null, Action<Document> fill = null, bool view3D = true)
         {
             Directory.CreateDirectory(folder);
             var doc = new Document(new Application(), name) { IsWorkshared = central != null, CentralModelPath = central };
-            new ViewFamilyType(doc) { Name = "3D", ViewFamily = ViewFamily.ThreeDimensional };
+            if (view3D) new ViewFamilyType(doc) { Name = "3D", ViewFamily = ViewFamily.ThreeDimensional };
             new ViewFamilyType(doc) { Name = "Чертёжный вид", ViewFamily = ViewFamily.Drafting };
             new TextNoteType(doc) { Name = "2.5 мм" };
             fill?.Invoke(doc);

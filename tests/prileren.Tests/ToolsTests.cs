@@ -87,7 +87,9 @@ namespace prileren.Tests
         public void FillPattern_ScaledAndRotatedCopy_IsNewPatternElement()
         {
             var doc = new Document();
-            var diagonal = Pattern(doc, "Diagonal", Grid(45, 0.01));
+            var shifted = Grid(45, 0.01);
+            shifted.Origin = new UV(0.01, 0);
+            var diagonal = Pattern(doc, "Diagonal", shifted);
 
             Assert.True(new FillPatternService(doc).CreateModifiedPattern(diagonal, "Diagonal x2", 2, 30,
                 FillPatternTarget.Model, FillPatternHostOrientation.ToHost));
@@ -99,6 +101,8 @@ namespace prileren.Tests
             Assert.Equal(75.0, grid.Angle * 180 / Math.PI, 9);
             Assert.Equal(0.02, grid.Offset, 12);
             Assert.Equal(new[] { 0.01, -0.01 }, grid.GetSegments().Select(s => Math.Round(s, 12)));
+            Assert.Equal(0.02 * Math.Cos(Math.PI / 6), grid.Origin.U, 12); // the origin scaled and turned with the lines
+            Assert.Equal(0.01, grid.Origin.V, 12);
             Assert.Equal(0.01, diagonal.GetFillPattern().GetFillGrid(0).Offset, 12);
         }
 

@@ -5,7 +5,7 @@
 //   - PDF: one "<sheet number> - <sheet name>.pdf" (other views: "<view name>.pdf") per view, or, with
 //     options.Combine, one "<options.FileName>.pdf" (the document's title when FileName is empty);
 //   - DWG: one file per view, "<name>.dwg" for a single view, else "<name>-<view>.dwg", "<view>.dwg" when name is empty;
-//   - IFC: "<name>.ifc"; Navisworks: "<name>.nwc".
+//   - IFC: "<name>.ifc", by the option FileType 1 "<name>.ifcxml", 2 and 3 "<name>.ifczip"; Navisworks: "<name>.nwc".
 // SaveAs writes the document through WriteToFile (DocumentFile.cs).
 // Stand-in additions (not in Revit): ActiveView is settable (Revit sets it when a view is activated; UIDocument.ActiveView
 // sets it here); CurrentSheetsOrganizationId/CurrentViewsOrganizationId (BrowserOrganization.MakeCurrentFor...);
@@ -83,7 +83,9 @@ namespace Autodesk.Revit.DB
                 .Append("; WallAndColumnSplitting: ").Append(options.WallAndColumnSplitting)
                 .Append("; ExportBaseQuantities: ").Append(options.ExportBaseQuantities);
             foreach (var o in options.GetOptions()) detail.AppendLine().Append(o.Key).Append(" = ").Append(o.Value);
-            WriteExport(folder, name, ".ifc", "IFC", view == null ? new View[0] : new[] { view }, detail.ToString());
+            options.GetOptions().TryGetValue("FileType", out string fileType);
+            string extension = fileType == "1" ? ".ifcxml" : fileType == "2" || fileType == "3" ? ".ifczip" : ".ifc";
+            WriteExport(folder, name, extension, "IFC", view == null ? new View[0] : new[] { view }, detail.ToString());
             return true;
         }
 

@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
 
     public enum FillPatternHostOrientation { ToView = 0, ToHost = 1, AsText = 2 }
 
-    /// <summary>One family of parallel lines of a pattern (angle in radians, lengths in feet).</summary>
+    /// <summary>One family of parallel lines of a pattern (angle in radians, lengths and origin in feet).</summary>
     public partial class FillGrid
     {
         private List<double> _segments = new List<double>();
@@ -24,12 +24,14 @@ namespace Autodesk.Revit.DB
             Angle = other.Angle;
             Offset = other.Offset;
             Shift = other.Shift;
+            Origin = other.Origin;
             _segments = other._segments.ToList();
         }
 
         public double Angle { get; set; }
         public double Offset { get; set; }
         public double Shift { get; set; }
+        public UV Origin { get; set; } = new UV();
 
         public IList<double> GetSegments() => _segments.ToList();
 

@@ -38,6 +38,9 @@ namespace Autodesk.Revit.DB
     /// <summary>A 2D point or vector.</summary>
     public partial class UV
     {
+        public UV() { }
+        public UV(double u, double v) { U = u; V = v; }
+
         public double U { get; }
         public double V { get; }
         public override string ToString() =>

@@ -1,8 +1,9 @@
-// Stand-in for Autodesk Revit's API (RevitAPI.dll): views, sheets, viewports, view family types, browser organization.
+// Stand-in for Autodesk Revit's API (RevitAPI.dll): views, sheets, viewports, view family types, browser organization,
+// saved sets of sheets and views (ViewSheetSet, ViewSet).
 // This is not Revit: a plain in-memory stand-in with the real Revit 2024/2025 signatures.
 // Stand-in additions (not in Revit), for tests that build a model: settable View.ViewType, IsTemplate, Outline;
 // ViewSheet.IsPlaceholder; ViewSchedule.IsInternalKeynoteSchedule/IsTitleblockRevisionSchedule;
-// ViewFamilyType.ViewFamily; BrowserOrganization.FolderParameterNames, MakeCurrentForSheets.
+// ViewFamilyType.ViewFamily; BrowserOrganization.FolderParameterNames, MakeCurrentForSheets; ViewSheetSet.ViewIds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -220,6 +221,42 @@ namespace Autodesk.Revit.DB
         /// <summary>The views placed on the sheet by viewports.</summary>
         public ISet<ElementId> GetAllPlacedViews() =>
             new HashSet<ElementId>(Document.ElementsInOrder.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
+    }
+
+    /// <summary>A saved set of sheets and views (print and publish sets).</summary>
+    public partial class ViewSheetSet : Element
+    {
+        public ViewSheetSet(Document document) : base(document) { }
+
+        /// <summary>Stand-in: the ids of the set's views, space-separated (what the model file keeps).</summary>
+        public string ViewIds { get; set; } = "";
+
+        public ViewSet Views
+        {
+            get
+            {
+                var set = new ViewSet();
+                foreach (var id in ViewIds.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    if (Document.GetElement(new ElementId(long.Parse(id))) is View view) set.Insert(view);
+                return set;
+            }
+            set => ViewIds = string.Join(" ", value.Cast<View>().Select(v => v.Id.Value));
+        }
+    }
+
+    /// <summary>A set of views.</summary>
+    public partial class ViewSet : APIObject, System.Collections.IEnumerable
+    {
+        private readonly List<View> _items = new List<View>();
+
+        public bool Insert(View item)
+        {
+            if (item == null || _items.Contains(item)) return false;
+            _items.Add(item);
+            return true;
+        }
+
+        public System.Collections.IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
     }
 
     public partial class ViewDrafting : View

@@ -34,6 +34,7 @@ public class LintelPlacementHandler : IExternalEventHandler, ILintelPlacementHan
             // Калькулятор: Преобразуем опирание из мм в футы (внутренняя единица Revit)
             double bearingFeet = UnitUtils.ConvertToInternalUnits(BearingValue, UnitTypeId.Millimeters);
 
+            int failed = 0;
             foreach (var doorId in SelectedDoorIds)
             {
                 try
@@ -65,10 +66,12 @@ public class LintelPlacementHandler : IExternalEventHandler, ILintelPlacementHan
                 }
                 catch (Exception)
                 {
+                    failed++;
                     continue;
                 }
             }
             t.Commit();
+            if (failed > 0) TaskDialog.Show("bim-helper", $"Не удалось разместить перемычки над дверями: {failed} шт.");
         }
     }
 

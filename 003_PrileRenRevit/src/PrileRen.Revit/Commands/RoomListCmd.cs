@@ -48,12 +48,12 @@ public class RoomListCmd : IExternalCommand
             Element el = doc.GetElement(id);
             if (el?.Category == null) continue;
             int catId = el.Category.Id.IntegerValue;
-            // BuiltInCategory.OST_Rooms = -2000011
-            // BuiltInCategory.OST_Areas = -2000032
-            // BuiltInCategory.OST_MEPSpaces = -2000038
-            if (catId == -2000011) selRooms++;
-            else if (catId == -2000032) selAreas++;
-            else if (catId == -2000038) selSpaces++;
+            // BuiltInCategory.OST_Rooms = -2000160
+            // BuiltInCategory.OST_Areas = -2003200
+            // BuiltInCategory.OST_MEPSpaces = -2003600
+            if (catId == (int)BuiltInCategory.OST_Rooms) selRooms++;
+            else if (catId == (int)BuiltInCategory.OST_Areas) selAreas++;
+            else if (catId == (int)BuiltInCategory.OST_MEPSpaces) selSpaces++;
         }
 
         int totalRooms = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Rooms)

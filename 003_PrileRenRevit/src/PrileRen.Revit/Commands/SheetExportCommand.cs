@@ -28,7 +28,7 @@ public class SheetExportCommand : IExternalCommand
         
         // Просто запускаем окно привязанным к Revit
         var helper = new WindowInteropHelper(window);
-        helper.Owner = Process.GetCurrentProcess().MainWindowHandle;
+        using (var revit = Process.GetCurrentProcess()) helper.Owner = revit.MainWindowHandle;
         window.ShowDialog();
 
         return Result.Succeeded;

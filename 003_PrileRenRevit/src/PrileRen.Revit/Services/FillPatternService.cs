@@ -40,6 +40,8 @@ public class FillPatternService
             grid.Angle += angleRadians;
             grid.Offset *= scale;
             grid.Shift *= scale;
+            grid.Origin = new UV((grid.Origin.U * System.Math.Cos(angleRadians) - grid.Origin.V * System.Math.Sin(angleRadians)) * scale,
+                (grid.Origin.U * System.Math.Sin(angleRadians) + grid.Origin.V * System.Math.Cos(angleRadians)) * scale);
             
             var segments = grid.GetSegments();
             if (segments != null && segments.Count > 0)

@@ -293,7 +293,70 @@ namespace prileren.Revit.Services
                 doc = _uiApplication.Application.OpenDocumentFile(localToOpen, opts);
                 _logger?.Info("[SYSTEM] Document opened successfully.");
 
-                // 1. EXPORT RVT
+                // 1. PREP 3D VIEW FOR EXPORT
+                View3D exportView = null;
+                if (config.ExportNwc || config.ExportIfc)
+                {
+                    try
+                    {
+                        exportView = GetTargetExportView(doc, model.ExportViewName, config);
+                    }
+                    catch (Exception ex)
+                    {
+                        summary.Errors.Add($"{modelName}: 3D View Error: {ex.Message}");
+                        _logger?.Error("[ERROR VIEW] Failed to get/create 3D view: " + ex.Message);
+                    }
+                }
+
+                // 2. EXPORT NWC
+                if (config.ExportNwc && exportView != null)
+                {
+                    currentStep++;
+                    string nwcFileName = string.IsNullOrEmpty(model.NwcFileName) ? modelName : model.NwcFileName;
+                    if (!nwcFileName.EndsWith(".nwc", StringComparison.OrdinalIgnoreCase)) nwcFileName += ".nwc";
+                    if (onProgress != null)
+                    {
+                        onProgress(currentStep, totalSteps, "Экспорт NWC: " + nwcFileName);
+                    }
+
+                    try
+                    {
+                        ExportNwc(doc, model, exportView, config);
+                        summary.NwcExported++;
+                    }
+                    catch (Exception ex)
+                    {
+                        string err = $"{modelName}: NWC Error: {ex.Message}";
+                        summary.Errors.Add(err);
+                        _logger?.Error("[ERROR NWC] " + ex.Message);
+                    }
+                }
+
+                // 3. EXPORT IFC
+                if (config.ExportIfc && exportView != null)
+                {
+                    currentStep++;
+                    string ifcFileName = string.IsNullOrEmpty(model.IfcFileName) ? modelName : model.IfcFileName;
+                    if (!ifcFileName.EndsWith(".ifc", StringComparison.OrdinalIgnoreCase)) ifcFileName += ".ifc";
+                    if (onProgress != null)
+                    {
+                        onProgress(currentStep, totalSteps, "Экспорт IFC: " + ifcFileName);
+                    }
+
+                    try
+                    {
+                        ExportIfc(doc, model, exportView, config);
+                        summary.IfcExported++;
+                    }
+                    catch (Exception ex)
+                    {
+                        string err = $"{modelName}: IFC Error: {ex.Message}";
+                        summary.Errors.Add(err);
+                        _logger?.Error("[ERROR IFC] " + ex.Message);
+                    }
+                }
+
+                // 4. EXPORT RVT (last: the transmit cleanup deletes views and links from the open document)
                 if (config.ExportRvt)
                 {
                     currentStep++;
@@ -324,68 +387,6 @@ namespace prileren.Revit.Services
                         _logger?.Error("[ERROR RVT] " + ex.Message);
                     }
                 }
-
-                // 2. PREP 3D VIEW FOR EXPORT
-                View3D exportView = null;
-                if (config.ExportNwc || config.ExportIfc)
-                {
-                    try
-                    {
-                        exportView = GetTargetExportView(doc, model.ExportViewName, config);
-                    }
-                    catch (Exception ex)
-                    {
-                        _logger?.Error("[ERROR VIEW] Failed to get/create 3D view: " + ex.Message);
-                    }
-                }
-
-                // 3. EXPORT NWC
-                if (config.ExportNwc && exportView != null)
-                {
-                    currentStep++;
-                    string nwcFileName = string.IsNullOrEmpty(model.NwcFileName) ? modelName : model.NwcFileName;
-                    if (!nwcFileName.EndsWith(".nwc", StringComparison.OrdinalIgnoreCase)) nwcFileName += ".nwc";
-                    if (onProgress != null)
-                    {
-                        onProgress(currentStep, totalSteps, "Экспорт NWC: " + nwcFileName);
-                    }
-
-                    try
-                    {
-                        ExportNwc(doc, model, exportView, config);
-                        summary.NwcExported++;
-                    }
-                    catch (Exception ex)
-                    {
-                        string err = $"{modelName}: NWC Error: {ex.Message}";
-                        summary.Errors.Add(err);
-                        _logger?.Error("[ERROR NWC] " + ex.Message);
-                    }
-                }
-
-                // 4. EXPORT IFC
-                if (config.ExportIfc && exportView != null)
-                {
-                    currentStep++;
-                    string ifcFileName = string.IsNullOrEmpty(model.IfcFileName) ? modelName : model.IfcFileName;
-                    if (!ifcFileName.EndsWith(".ifc", StringComparison.OrdinalIgnoreCase)) ifcFileName += ".ifc";
-                    if (onProgress != null)
-                    {
-                        onProgress(currentStep, totalSteps, "Экспорт IFC: " + ifcFileName);
-                    }
-
-                    try
-                    {
-                        ExportIfc(doc, model, exportView, config);
-                        summary.IfcExported++;
-                    }
-                    catch (Exception ex)
-                    {
-                        string err = $"{modelName}: IFC Error: {ex.Message}";
-                        summary.Errors.Add(err);
-                        _logger?.Error("[ERROR IFC] " + ex.Message);
-                    }
-                }
             }
             finally
             {
@@ -411,14 +412,14 @@ namespace prileren.Revit.Services
 
         private void ExportIfc(Document doc, ExportModelItem model, View3D view, BatchExportTask config)
         {
-            if (string.IsNullOrEmpty(model.SavePathIfc) || view == null) return;
+            if (string.IsNullOrEmpty(model.SavePathIfc) || view == null) throw new Exception("IFC save folder is not set.");
             if (!Directory.Exists(model.SavePathIfc)) Directory.CreateDirectory(model.SavePathIfc);
 
             string fileBaseName = string.IsNullOrEmpty(model.IfcFileName) ? Path.GetFileNameWithoutExtension(model.ModelPath) : model.IfcFileName;
             if (fileBaseName.EndsWith(".ifc", StringComparison.OrdinalIgnoreCase))
                 fileBaseName = fileBaseName.Substring(0, fileBaseName.Length - 4);
 
-            string fullFilePath = Path.Combine(model.SavePathIfc, fileBaseName + ".ifc");
+            string fullFilePath = Path.Combine(model.SavePathIfc, fileBaseName + (config.IfcFileType == 1 ? ".ifcxml" : config.IfcFileType >= 2 ? ".ifczip" : ".ifc"));
 
             IFCExportOptions ifcOptions = new IFCExportOptions();
             ifcOptions.FilterViewId = view.Id;
@@ -498,7 +499,7 @@ namespace prileren.Revit.Services
 
         private void ExportNwc(Document doc, ExportModelItem model, View3D view, BatchExportTask config)
         {
-            if (string.IsNullOrEmpty(model.SavePathNwc) || view == null) return;
+            if (string.IsNullOrEmpty(model.SavePathNwc) || view == null) throw new Exception("NWC save folder is not set.");
             if (!Directory.Exists(model.SavePathNwc)) Directory.CreateDirectory(model.SavePathNwc);
 
             string fileBaseName = string.IsNullOrEmpty(model.NwcFileName) ? Path.GetFileNameWithoutExtension(model.ModelPath) : model.NwcFileName;
@@ -532,7 +533,7 @@ namespace prileren.Revit.Services
 
         private void ExportRvt(Document doc, ExportModelItem model, bool saveAsCentral)
         {
-            if (string.IsNullOrEmpty(model.SavePath)) return;
+            if (string.IsNullOrEmpty(model.SavePath)) throw new Exception("RVT save folder is not set.");
             if (!Directory.Exists(model.SavePath)) Directory.CreateDirectory(model.SavePath);
 
             string savePath = Path.Combine(model.SavePath, Path.GetFileNameWithoutExtension(model.ModelPath) + ".rvt");
@@ -645,10 +646,16 @@ namespace prileren.Revit.Services
 
                 if (settings.RemoveAllSheets)
                 {
+                    var keepSheetIds = new FilteredElementCollector(doc)
+                        .OfClass(typeof(ViewSheetSet))
+                        .Cast<ViewSheetSet>()
+                        .Where(set => keepPublishSets.Contains(set.Name))
+                        .SelectMany(set => set.Views.Cast<View>().Select(v => v.Id))
+                        .ToList();
                     var sheetsToDelete = new FilteredElementCollector(doc)
                         .OfClass(typeof(ViewSheet))
                         .Cast<ViewSheet>()
-                        .Where(s => !keepPublishSets.Contains(s.Name))
+                        .Where(s => !keepSheetIds.Contains(s.Id))
                         .Select(s => s.Id)
                         .ToList();
                     DeleteElements(doc, sheetsToDelete);
