@@ -143,6 +143,13 @@ namespace prileren.Tests
             Assert.Contains("АР_detached: не указана папка сохранения RVT", issues);
             Assert.Contains("АР_detached: не указана папка сохранения IFC", issues);
             Assert.DoesNotContain("NWC", issues);
+
+            // a project removed from the middle: the next new one still gets a name (task name) of its own
+            restarted.AddProjectCommand.Execute(null);
+            restarted.AddProjectCommand.Execute(null);
+            restarted.RemoveProjectCommand.Execute(restarted.Projects[1]);
+            restarted.AddProjectCommand.Execute(null);
+            Assert.Equal(new[] { "Корпус 1", "Проект 3", "Проект 4" }, restarted.Projects.Select(x => x.Name));
         }
 
         [Fact]

@@ -573,7 +573,7 @@ namespace prileren.UI.ViewModels
             if (state != null && state.Projects != null)
             {
                 Projects.Clear(); foreach (var p in state.Projects) Projects.Add(p);
-                SelectedProject = Projects.FirstOrDefault();
+                SelectedProject = (state.LastActiveProjectIndex >= 0 && state.LastActiveProjectIndex < Projects.Count) ? Projects[state.LastActiveProjectIndex] : Projects.FirstOrDefault();
             }
             if (!Projects.Any()) AddProject();
         }
@@ -582,9 +582,11 @@ namespace prileren.UI.ViewModels
 
         private void AddProject()
         {
+            int number = Projects.Count + 1;
+            while (Projects.Any(p => p.Name == $"Проект {number}")) number++;
             var newProj = new prileren.Core.Models.ProjectProfile
             {
-                Name = $"Проект {Projects.Count + 1}",
+                Name = $"Проект {number}",
                 Models = new System.Collections.ObjectModel.ObservableCollection<prileren.Core.Models.ExportModelItem>()
             };
             Projects.Add(newProj);

@@ -260,6 +260,12 @@ namespace prileren.UI.Features.Finishing.Windows
                 return;
             }
 
+            if (CmbRoomParams.SelectedItem == null || CmbFinishParams.SelectedItem == null)
+            {
+                MessageBox.Show("Выберите параметр помещения и параметр отделки.", "Внимание", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             SaveSettings();
 
             FinishTransferSettings settings = new FinishTransferSettings

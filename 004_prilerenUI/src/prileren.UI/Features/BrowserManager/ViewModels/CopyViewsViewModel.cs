@@ -298,8 +298,8 @@ namespace prileren.UI.Features.BrowserManager.ViewModels
                        .Replace('[', '(').Replace(']', ')');
 
             // Удаляем запрещённые символы (пустая строка = удалить)
-            // Revit запрещает: \ : | ; < > ? ' ~  (НЕ трогаем (), -, ., _, пробелы, кириллицу)
-            return Regex.Replace(name, @"[\\:|;<>?'~]", "").Trim();
+            // Revit запрещает: \ : | ; < > ? ` ~, убираем и '  (НЕ трогаем (), -, ., _, пробелы, кириллицу)
+            return Regex.Replace(name, @"[\\:|;<>?'`~]", "").Trim();
         }
 
         private void ExecuteAction()
@@ -335,7 +335,7 @@ namespace prileren.UI.Features.BrowserManager.ViewModels
                         if (elem == null) continue;
 
                         var safeChildName = SanitizeRevitName(elem.Name);
-                        var newName = FormatPrefix(ViewNamePrefix) + safeChildName + FormatSuffix(ViewNameSuffix);
+                        var newName = SanitizeRevitName(FormatPrefix(ViewNamePrefix) + safeChildName + FormatSuffix(ViewNameSuffix));
                         
                         if (newName == elem.Name)
                              newName += " - Копия";

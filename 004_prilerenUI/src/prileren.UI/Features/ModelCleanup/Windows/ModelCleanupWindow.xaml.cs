@@ -31,6 +31,9 @@ public partial class ModelCleanupWindow : Window
         if (sender is CheckBox checkBox
             && checkBox.DataContext is CollectionViewGroup group)
         {
+            // Повторная загрузка без выгрузки: сначала снимаем прежний обработчик
+            OnGroupCheckBoxUnloaded(sender, e);
+
             // 1. Одиночный обработчик — НЕ теряется между пересозданиями
             PropertyChangedEventHandler handler = (s, args) =>
             {

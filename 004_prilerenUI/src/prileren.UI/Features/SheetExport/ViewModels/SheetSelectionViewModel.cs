@@ -66,6 +66,7 @@ public class SheetSelectionViewModel : ViewModelBase
             var sheetNode = new SheetTreeNode($"{sheet.SheetNumber} - {sheet.Name}")
             {
                 SheetNumber = sheet.SheetNumber,
+                SheetName = sheet.Name,
                 ElementId = sheet.Id
             };
 
@@ -145,7 +146,7 @@ public class SheetSelectionViewModel : ViewModelBase
                 {
                     SelectedSheets.Add(new SheetExportItem
                     {
-                        Name = node.Name,
+                        Name = node.SheetName,
                         SheetNumber = node.SheetNumber,
                         Id = (ElementId)node.ElementId,
                         UniqueId = "",

@@ -20,6 +20,8 @@ public class SheetTreeNode : ViewModelBase
 
     public string SheetNumber { get; set; }
 
+    public string SheetName { get; set; }
+
     public ElementId ElementId { get; set; }
 
     public ObservableCollection<SheetTreeNode> Children { get; } = new ObservableCollection<SheetTreeNode>();

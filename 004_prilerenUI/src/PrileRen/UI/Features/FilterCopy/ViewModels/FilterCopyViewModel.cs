@@ -113,7 +113,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
             Sources.Clear();
             foreach (Document doc in _activeDoc.Application.Documents)
             {
-                if (!doc.IsLinked && !doc.IsFamilyDocument && doc.PathName != _activeDoc.PathName)
+                if (!doc.IsLinked && !doc.IsFamilyDocument && !doc.Equals(_activeDoc))
                 {
                     Sources.Add(new SourceItemViewModel { Name = doc.Title, SourceDoc = doc, IsLink = false });
                 }
@@ -296,7 +296,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                                     if (tbID != ElementId.InvalidElementId)
                                     {
                                         var fi = new FilteredElementCollector(_activeDoc, nS.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().FirstOrDefault();
-                                        if (fi != null) { try { fi.ChangeTypeId(tbID); } catch { } }
+                                        if (fi != null) { try { fi.ChangeTypeId(tbID); } catch { errors++; } }
                                     }
 
                                     string tNum = oS.SheetNumber;
@@ -311,7 +311,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                                             tNum += new string(ZeroWidthSpace[0], InvisibleCharsCount);
                                         }
                                     }
-                                    try { nS.SheetNumber = tNum; } catch { }
+                                    try { nS.SheetNumber = tNum; } catch { errors++; continue; }
 
                                     if (CopyPlacedViews)
                                     {
@@ -331,7 +331,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                                                     if (Viewport.CanAddViewToSheet(_activeDoc, nS.Id, nV)) Viewport.Create(_activeDoc, nS.Id, nV, vp.GetBoxCenter());
                                                 }
                                             }
-                                            catch { }
+                                            catch { errors++; }
                                         }
                                     }
 
@@ -349,7 +349,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                                                     ScheduleSheetInstance.Create(_activeDoc, nS.Id, nSc, ss.Point);
                                                 }
                                             }
-                                            catch { }
+                                            catch { errors++; }
                                         }
                                     }
                                 }

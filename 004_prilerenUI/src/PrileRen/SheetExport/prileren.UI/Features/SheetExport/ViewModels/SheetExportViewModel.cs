@@ -159,7 +159,8 @@ namespace prileren.UI.Features.SheetExport.ViewModels
             var flatSets = GetFlatSets();
             var sheetMap = flatSets.SelectMany(s => s.Sheets).ToDictionary(i => i.Model.Id.ToInt64(), i => i);
 
-            Task.Run(() => {
+            // На потоке Revit (API доступен только ему), когда окно уже отрисовано
+            _dispatcher.BeginInvoke(new Action(() => {
                 try
                 {
                     var sheetsFromDoc = new FilteredElementCollector(_uiDoc.Document)
@@ -189,7 +190,7 @@ namespace prileren.UI.Features.SheetExport.ViewModels
                 {
                     WriteLog("Ошибка форматов: " + ex.Message);
                 }
-            });
+            }), DispatcherPriority.Background);
         }
         private async Task ExecuteExportAsync()
         {
