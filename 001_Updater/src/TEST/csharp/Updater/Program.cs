@@ -97,7 +97,7 @@ namespace prileren.Updater
             
             Thread workThread = new Thread(() => DoUpdate(form, sourceDir, targetDir));
             workThread.IsBackground = true;
-            workThread.Start();
+            form.Shown += (s, e) => workThread.Start(); // окно создано: SetStatus идёт через Invoke
             
             Application.Run(form);
         }
