@@ -20,7 +20,7 @@ namespace prileren.Updater
             this.MinimizeBox = false;
             this.TopMost = true;
 
-            // Стиль "Тёмная тема" (как у вас в плагине)
+            // Стиль "Тёмная тема" (как в плагине)
             this.BackColor = Color.FromArgb(30, 41, 59); // Slate 800
             this.ForeColor = Color.White;
 
@@ -47,18 +47,18 @@ namespace prileren.Updater
             _progressBar = new ProgressBar
             {
                 Location = new Point(15, 110),
-                Size = new System.Drawing.Size(375, 20),
+                Size = new Size(375, 20),
                 Style = ProgressBarStyle.Continuous
             };
 
             _closeButton = new Button
             {
                 Text = "Закрыть",
-                Location = new System.Drawing.Point(290, 140),
-                Size = new System.Drawing.Size(100, 25),
+                Location = new Point(290, 140),
+                Size = new Size(100, 25),
                 Visible = false,
-                BackColor = System.Drawing.Color.FromArgb(71, 85, 105),
-                ForeColor = System.Drawing.Color.White,
+                BackColor = Color.FromArgb(71, 85, 105),
+                ForeColor = Color.White,
                 FlatStyle = FlatStyle.Flat
             };
             _closeButton.FlatAppearance.BorderSize = 0;
