@@ -35,15 +35,15 @@ namespace prileren.Core.Services
                 AppPaths.EnsureDirectories();
                 lock (_logLock)
                 {
-                    string newLine = $"{DateTime.Now:HH:mm:ss} | {msg}{Environment.NewLine}";
+                    string line = $"{DateTime.Now:HH:mm:ss} | {msg}{Environment.NewLine}";
                     if (_isFirstLog)
                     {
-                        File.WriteAllText(LogPath, newLine);
+                        File.WriteAllText(LogPath, line);
                         _isFirstLog = false;
                     }
                     else
                     {
-                        File.AppendAllText(LogPath, newLine);
+                        File.AppendAllText(LogPath, line);
                     }
                 }
             }
@@ -143,7 +143,7 @@ namespace prileren.Core.Services
 
             string dllPath = Assembly.GetExecutingAssembly().Location;
             string clientDir = Path.GetDirectoryName(dllPath);
-            string updaterPath = Path.Combine(clientDir, "Updater.exe");
+            string updaterPath = Path.Combine(clientDir, Constants.UpdaterExeName);
 
             if (!File.Exists(updaterPath))
             {
