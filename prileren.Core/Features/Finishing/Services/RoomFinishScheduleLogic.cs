@@ -274,7 +274,7 @@ namespace prileren.Core.Features.Finishing.Services
                 }
 
                 string original = app.SharedParametersFilename;
-                string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "bim-helper", "BH_SharedParams.txt");
+                string tempPath = Path.Combine(AppPaths.RootDir, "BH_SharedParams.txt");
 
                 if (string.IsNullOrEmpty(original) || !File.Exists(original))
                 {
