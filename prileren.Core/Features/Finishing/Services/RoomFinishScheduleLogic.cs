@@ -155,10 +155,10 @@ namespace prileren.Core.Features.Finishing.Services
                                     _missingParamsLog.Add(settings.RoomListParamName);
                                 }
 
-                                string rVal = ParameterValueHelper.SafeAsValueString(r.LookupParameter(settings.RoomLinkParam));
-                                if (elementsByRoom.ContainsKey(rVal))
+                                string linkVal = ParameterValueHelper.SafeAsValueString(r.LookupParameter(settings.RoomLinkParam));
+                                if (elementsByRoom.ContainsKey(linkVal))
                                 {
-                                    aggregatedElements.AddRange(elementsByRoom[rVal]);
+                                    aggregatedElements.AddRange(elementsByRoom[linkVal]);
                                 }
                             }
 
@@ -179,10 +179,10 @@ namespace prileren.Core.Features.Finishing.Services
                             Parameter linkParam = r.LookupParameter(settings.RoomLinkParam);
                             if (linkParam != null)
                             {
-                                string val = ParameterValueHelper.SafeAsValueString(linkParam);
-                                if (!string.IsNullOrWhiteSpace(val))
+                                string linkVal = ParameterValueHelper.SafeAsValueString(linkParam);
+                                if (!string.IsNullOrWhiteSpace(linkVal))
                                 {
-                                    List<Element> roomElements = elementsByRoom.ContainsKey(val) ? elementsByRoom[val] : new List<Element>();
+                                    List<Element> roomElements = elementsByRoom.ContainsKey(linkVal) ? elementsByRoom[linkVal] : new List<Element>();
 
                                     foreach (CategoryScheduleSettings catSettings in settings.Categories)
                                     {
@@ -319,10 +319,10 @@ namespace prileren.Core.Features.Finishing.Services
             string materialStr = "";
             string areaStr = "";
 
-            List<Element> elementsList = elements.Where(e => e.Category.Id.IntegerValue == (int)catSettings.Category).ToList();
+            List<Element> categoryElements = elements.Where(e => e.Category.Id.IntegerValue == (int)catSettings.Category).ToList();
             List<Element> filteredElements = new List<Element>();
 
-            foreach (Element el in elementsList)
+            foreach (Element el in categoryElements)
             {
                 if (doc.GetElement(el.GetTypeId()) is ElementType type)
                 {
@@ -343,7 +343,7 @@ namespace prileren.Core.Features.Finishing.Services
                 }
             }
 
-            Dictionary<string, double> hierarchy = new Dictionary<string, double>();
+            Dictionary<string, double> areaByMaterial = new Dictionary<string, double>();
 
             foreach (Element el in filteredElements)
             {
@@ -366,15 +366,15 @@ namespace prileren.Core.Features.Finishing.Services
                     area = areaP.AsDouble() * (areaP.Id == new ElementId(BuiltInParameter.CURVE_ELEM_LENGTH) ? 0.3048 : 0.09290304);
                 }
 
-                if (!hierarchy.ContainsKey(mat))
+                if (!areaByMaterial.ContainsKey(mat))
                 {
-                    hierarchy[mat] = 0;
+                    areaByMaterial[mat] = 0;
                 }
 
-                hierarchy[mat] += area;
+                areaByMaterial[mat] += area;
             }
 
-            var sortedMats = hierarchy.OrderByDescending(x => x.Value).ToList();
+            var sortedMats = areaByMaterial.OrderByDescending(x => x.Value).ToList();
 
             for (int i = 0; i < sortedMats.Count; i++)
             {
@@ -446,14 +446,14 @@ namespace prileren.Core.Features.Finishing.Services
 
                 doc.Regenerate();
 
-                IList<SchedulableField> sfs = schedule.Definition.GetSchedulableFields();
+                IList<SchedulableField> schedulableFields = schedule.Definition.GetSchedulableFields();
 
                 ScheduleField roomField = null;
                 string lookupFieldName = settings.GroupByRoomList && !string.IsNullOrEmpty(settings.RoomListParamName)
                     ? settings.RoomListParamName
                     : settings.RoomLinkParam;
 
-                foreach (SchedulableField sf in sfs)
+                foreach (SchedulableField sf in schedulableFields)
                 {
                     if (sf.GetName(doc).Trim().Equals(lookupFieldName.Trim(), StringComparison.OrdinalIgnoreCase))
                     {
@@ -468,7 +468,7 @@ namespace prileren.Core.Features.Finishing.Services
 
                 foreach (CategoryScheduleSettings catSettings in settings.Categories)
                 {
-                    foreach (SchedulableField sf in sfs)
+                    foreach (SchedulableField sf in schedulableFields)
                     {
                         if (sf.GetName(doc).Trim().Equals(catSettings.MatPrefix.Trim(), StringComparison.OrdinalIgnoreCase))
                         {
@@ -476,7 +476,7 @@ namespace prileren.Core.Features.Finishing.Services
                         }
                     }
 
-                    foreach (SchedulableField sf in sfs)
+                    foreach (SchedulableField sf in schedulableFields)
                     {
                         if (sf.GetName(doc).Trim().Equals(catSettings.AreaPrefix.Trim(), StringComparison.OrdinalIgnoreCase))
                         {
