@@ -35,11 +35,11 @@ namespace prileren.Core.Features.Finishing.Services
                     var param = elem.LookupParameter(settings.SourceParamName);
                     if (param == null) continue;
 
-                    string val = param.SafeAsValueString(); // Возможно через запятую несколько комнат
-                    if (string.IsNullOrWhiteSpace(val)) continue;
+                    string sourceValue = param.SafeAsValueString(); // Возможно через запятую несколько комнат
+                    if (string.IsNullOrWhiteSpace(sourceValue)) continue;
 
                     // Парсим номера помещений (разделяются запятой или точкой с запятой)
-                    var roomNumbers = val.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    var roomNumbers = sourceValue.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
                     
                     foreach (var rNumRaw in roomNumbers)
                     {
@@ -194,7 +194,7 @@ namespace prileren.Core.Features.Finishing.Services
                 foreach (var id in settings.SelectedElementIds)
                 {
                     var el = doc.GetElement(id);
-                    if (el != null && settings.Categories.Contains((BuiltInCategory)((long)el.Category.Id.IntegerValue)))
+                    if (el != null && settings.Categories.Contains((BuiltInCategory)el.Category.Id.IntegerValue))
                         list.Add(el);
                 }
                 return list;
@@ -208,9 +208,9 @@ namespace prileren.Core.Features.Finishing.Services
 
             if (settings.GroupMode == GroupingMode.Custom)
             {
-                string val1 = GetParamValue(elem, doc, settings.CustomParam1);
-                string val2 = GetParamValue(elem, doc, settings.CustomParam2);
-                baseId += $"_{val1}_{val2}";
+                string customValue1 = GetParamValue(elem, doc, settings.CustomParam1);
+                string customValue2 = GetParamValue(elem, doc, settings.CustomParam2);
+                baseId += $"_{customValue1}_{customValue2}";
             }
 
             return baseId;
