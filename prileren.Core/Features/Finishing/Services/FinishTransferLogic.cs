@@ -26,7 +26,7 @@ namespace prileren.Core.Features.Finishing.Services
             
             try
             {
-                int readyCounter = 0;
+                int updatedCount = 0;
                 
                 List<Room> targetRoomsList = new List<Room>();
                 if (settings.UseAllRooms)
@@ -67,9 +67,9 @@ namespace prileren.Core.Features.Finishing.Services
                             Parameter typeParam = elemType.LookupParameter(filter.TypeParamName);
                             if (typeParam == null) continue;
 
-                            string pVal = typeParam.SafeAsValueString();
+                            string typeValue = typeParam.SafeAsValueString();
                             
-                            if (string.Equals(pVal, filter.TargetValue, StringComparison.OrdinalIgnoreCase))
+                            if (string.Equals(typeValue, filter.TargetValue, StringComparison.OrdinalIgnoreCase))
                             {
                                 Room room = FindRoomForElementSmart(elem, targetRoomsList, doc);
                                 
@@ -80,11 +80,11 @@ namespace prileren.Core.Features.Finishing.Services
                                     
                                     if (roomParam != null && finishParam != null && !finishParam.IsReadOnly)
                                     {
-                                        string valStr = roomParam.SafeAsValueString();
-                                        if (valStr != null)
+                                        string roomValue = roomParam.SafeAsValueString();
+                                        if (roomValue != null)
                                         {
-                                            finishParam.Set(valStr);
-                                            readyCounter++;
+                                            finishParam.Set(roomValue);
+                                            updatedCount++;
                                         }
                                     }
                                 }
@@ -95,7 +95,7 @@ namespace prileren.Core.Features.Finishing.Services
                     t.Commit();
                 }
 
-                string resMsg = $"Готово! Обновлено элементов: {readyCounter}";
+                string resMsg = $"Готово! Обновлено элементов: {updatedCount}";
                 FinishingLogger.Log("Номер помещения", resMsg);
                 return resMsg;
             }
