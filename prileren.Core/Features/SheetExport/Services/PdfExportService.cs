@@ -103,8 +103,8 @@ namespace prileren.Core.Features.SheetExport.Services
             {
                 pdf24Registry?.SetTempAutoSaveSettings(workingFolder);
 
-                foreach (var formatGroup in sheets.Select(t => NormalizeFormat(t.Item2)).Distinct())
-                    EnsurePaperSizeExists(printerName, formatGroup);
+                foreach (var format in sheets.Select(t => NormalizeFormat(t.Item2)).Distinct())
+                    EnsurePaperSizeExists(printerName, format);
 
                 int i = 0; int total = sheets.Count;
                 foreach (var sheetData in sheets)
@@ -389,9 +389,9 @@ namespace prileren.Core.Features.SheetExport.Services
         private void EnsurePaperSizeExists(string printerName, string? selectedFormat)
         {
             if (string.IsNullOrWhiteSpace(selectedFormat)) return;
-            string f = selectedFormat!.ToUpperInvariant();
-            if (SheetFormatDetector.TryGetFormatSize(f, out double w, out double h))
-                PaperSizeCreator.Create(printerName, f, h, w);
+            string format = selectedFormat!.ToUpperInvariant();
+            if (SheetFormatDetector.TryGetFormatSize(format, out double longMm, out double shortMm))
+                PaperSizeCreator.Create(printerName, format, shortMm, longMm);
         }
 
         private bool TryApplyPaperSize(PrintManager pm, PrintParameters param, string? selectedFormat)
@@ -403,9 +403,9 @@ namespace prileren.Core.Features.SheetExport.Services
             if (match == null) foreach (PaperSize ps in pm.PaperSizes) { if (string.Equals((ps?.Name ?? "").Trim(), "ISO " + normalized, StringComparison.OrdinalIgnoreCase)) { match = ps; break; } }
             if (match == null) { string pat = @"(?<![A-Z0-9])" + System.Text.RegularExpressions.Regex.Escape(normalized) + @"(?![A-Z0-9X])"; foreach (PaperSize ps in pm.PaperSizes) { if (System.Text.RegularExpressions.Regex.IsMatch((ps?.Name ?? "").ToUpperInvariant(), pat)) { match = ps; break; } } }
             if (match == null && normalized.Contains("X")) { foreach (PaperSize ps in pm.PaperSizes) { if ((ps?.Name ?? "").ToUpperInvariant().Contains(normalized)) { match = ps; break; } } }
-            if (match == null && SheetFormatDetector.TryGetFormatSize(normalized, out double w, out double h))
+            if (match == null && SheetFormatDetector.TryGetFormatSize(normalized, out double longMm, out double shortMm))
             {
-                string patL = $@"{(int)h}.*{(int)w}", patS = $@"{(int)w}.*{(int)h}";
+                string patL = $@"{(int)shortMm}.*{(int)longMm}", patS = $@"{(int)longMm}.*{(int)shortMm}";
                 foreach (PaperSize ps in pm.PaperSizes) { if (System.Text.RegularExpressions.Regex.IsMatch(ps?.Name ?? "", patL) || System.Text.RegularExpressions.Regex.IsMatch(ps?.Name ?? "", patS)) { match = ps; break; } }
             }
             if (match != null) { try { param.PaperSize = match; return true; } catch { return false; } }
@@ -417,9 +417,9 @@ namespace prileren.Core.Features.SheetExport.Services
             try {
                 FamilyInstance? tb = new FilteredElementCollector(_doc, sheet.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().FirstOrDefault();
                 if (tb != null) {
-                    var lp = tb.get_Parameter(BuiltInParameter.SHEET_WIDTH) ?? tb.Symbol.get_Parameter(BuiltInParameter.SHEET_WIDTH);
-                    var hp = tb.get_Parameter(BuiltInParameter.SHEET_HEIGHT) ?? tb.Symbol.get_Parameter(BuiltInParameter.SHEET_HEIGHT);
-                    if (lp != null && hp != null) return lp.AsDouble() > hp.AsDouble() ? PageOrientationType.Landscape : PageOrientationType.Portrait;
+                    var widthParam = tb.get_Parameter(BuiltInParameter.SHEET_WIDTH) ?? tb.Symbol.get_Parameter(BuiltInParameter.SHEET_WIDTH);
+                    var heightParam = tb.get_Parameter(BuiltInParameter.SHEET_HEIGHT) ?? tb.Symbol.get_Parameter(BuiltInParameter.SHEET_HEIGHT);
+                    if (widthParam != null && heightParam != null) return widthParam.AsDouble() > heightParam.AsDouble() ? PageOrientationType.Landscape : PageOrientationType.Portrait;
                 }
             }
             catch { }
