@@ -12,7 +12,7 @@ namespace prileren.Core.Models
         public bool RemoveColumnSchedules { get; set; }
         public bool RemoveLegends { get; set; }
         
-        // Новые флаги удаления типов видов
+        // Флаги удаления типов видов
         public bool RemoveWalkthroughs { get; set; }
         public bool RemoveAreaPlans { get; set; }
         public bool RemoveStructuralPlans { get; set; }
