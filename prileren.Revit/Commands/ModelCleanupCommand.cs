@@ -27,12 +27,12 @@ public class ModelCleanupCommand : IExternalCommand
             var service = new ModelCleanupService(doc);
             var vm = new ModelCleanupViewModel();
             
-            var f = service.GetLoadableFamilies();
-            var t = service.GetTemplatesAndFilters();
-            var s = service.GetStylesAndMaterials();
-            var l = service.GetLinksAndImports();
+            var families = service.GetLoadableFamilies();
+            var templates = service.GetTemplatesAndFilters();
+            var styles = service.GetStylesAndMaterials();
+            var links = service.GetLinksAndImports();
 
-            vm.InitializeAllData(f, t, s, l);
+            vm.InitializeAllData(families, templates, styles, links);
 
             var window = new ModelCleanupWindow(vm);
             window.ShowDialog();

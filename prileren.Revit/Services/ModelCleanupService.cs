@@ -116,8 +116,8 @@ namespace prileren.Revit.Services
         public List<CleanupItemViewModel> GetLinksAndImports()
         {
             var result = new List<CleanupItemViewModel>();
-            var cADLinks = new FilteredElementCollector(_doc).OfClass(typeof(CADLinkType)).ToList();
-            foreach (var link in cADLinks)
+            var cadLinks = new FilteredElementCollector(_doc).OfClass(typeof(CADLinkType)).ToList();
+            foreach (var link in cadLinks)
             {
                 var vm = new CleanupItemViewModel { Name = link.Name, GroupName = "CAD Связи и Импорт", ElementIdValue = ElementIdCompat.ToInt64(link.Id) };
                 CheckWorksharingStatus(link, vm);
