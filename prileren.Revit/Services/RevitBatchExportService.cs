@@ -326,8 +326,7 @@ namespace prileren.Revit.Services
                     }
                     catch (Exception ex)
                     {
-                        string err = $"{modelName}: NWC Error: {ex.Message}";
-                        summary.Errors.Add(err);
+                        summary.Errors.Add($"{modelName}: NWC Error: {ex.Message}");
                         _logger?.Error("[ERROR NWC] " + ex.Message);
                     }
                 }
@@ -350,8 +349,7 @@ namespace prileren.Revit.Services
                     }
                     catch (Exception ex)
                     {
-                        string err = $"{modelName}: IFC Error: {ex.Message}";
-                        summary.Errors.Add(err);
+                        summary.Errors.Add($"{modelName}: IFC Error: {ex.Message}");
                         _logger?.Error("[ERROR IFC] " + ex.Message);
                     }
                 }
@@ -748,10 +746,10 @@ namespace prileren.Revit.Services
             ICollection<ElementId> refIds = td.GetAllExternalFileReferenceIds();
             foreach (ElementId id in refIds)
             {
-                ExternalFileReference d = td.GetLastSavedReferenceData(id);
-                if (d.ExternalFileReferenceType == ExternalFileReferenceType.RevitLink)
+                ExternalFileReference reference = td.GetLastSavedReferenceData(id);
+                if (reference.ExternalFileReferenceType == ExternalFileReferenceType.RevitLink)
                 {
-                    td.SetDesiredReferenceData(id, d.GetPath(), d.PathType, false);
+                    td.SetDesiredReferenceData(id, reference.GetPath(), reference.PathType, false);
                 }
             }
             td.IsTransmitted = true;
