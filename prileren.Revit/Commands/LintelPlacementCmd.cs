@@ -125,7 +125,7 @@ public class LintelsCommand : IExternalCommand
 {
     private static LintelsWindow? _currentWindow;
 
-    public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+    public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {
         try
         {
@@ -134,7 +134,7 @@ public class LintelsCommand : IExternalCommand
             if (_currentWindow != null && _currentWindow.IsLoaded)
             {
                 _currentWindow.Focus();
-                return Autodesk.Revit.UI.Result.Succeeded;
+                return Result.Succeeded;
             }
 
             var handler = new LintelPlacementHandler();
@@ -146,12 +146,12 @@ public class LintelsCommand : IExternalCommand
             new WindowInteropHelper(_currentWindow).Owner = Process.GetCurrentProcess().MainWindowHandle;
             _currentWindow.Show();
 
-            return Autodesk.Revit.UI.Result.Succeeded;
+            return Result.Succeeded;
         }
         catch (Exception ex)
         {
             message = ex.Message;
-            return Autodesk.Revit.UI.Result.Failed;
+            return Result.Failed;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace prileren.Revit.Commands;
 [Transaction(TransactionMode.Manual)]
 public class RoomListCmd : IExternalCommand
 {
-    private static prileren.UI.Features.Finishing.Windows.RoomListWindow? _window;
+    private static RoomListWindow? _window;
 
     public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {
