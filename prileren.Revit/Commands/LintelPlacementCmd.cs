@@ -31,7 +31,7 @@ public class LintelPlacementHandler : IExternalEventHandler, ILintelPlacementHan
             FamilySymbol lintelSymbol = doc.GetElement(SelectedLintelTypeId) as FamilySymbol;
             if (!lintelSymbol.IsActive) lintelSymbol.Activate();
 
-            // Калькулятор: Преобразуем опирание из мм в футы (внутренняя единица Revit)
+            // Преобразуем опирание из мм в футы (внутренняя единица Revit)
             double bearingFeet = UnitUtils.ConvertToInternalUnits(BearingValue, UnitTypeId.Millimeters);
 
             int failed = 0;

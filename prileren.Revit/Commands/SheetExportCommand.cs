@@ -26,7 +26,7 @@ public class SheetExportCommand : IExternalCommand
         var window = new SheetExportWindow();
         window.DataContext = viewModel;
         
-        // Просто запускаем окно привязанным к Revit
+        // Запускаем окно, привязанное к Revit
         var helper = new WindowInteropHelper(window);
         using (var revit = Process.GetCurrentProcess()) helper.Owner = revit.MainWindowHandle;
         window.ShowDialog();
