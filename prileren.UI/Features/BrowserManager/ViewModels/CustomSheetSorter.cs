@@ -33,16 +33,16 @@ public class CustomSheetSorter : System.Collections.IComparer
 
 	public int Compare(object x, object y)
 	{
-		if (x is SheetItem sheetItem && y is SheetItem sheetItem2)
+		if (x is SheetItem first && y is SheetItem second)
 		{
-			int num = string.Compare(PadNumbers(sheetItem.GroupName), PadNumbers(sheetItem2.GroupName));
-			if (num != 0) return num;
+			int groupOrder = string.Compare(PadNumbers(first.GroupName), PadNumbers(second.GroupName));
+			if (groupOrder != 0) return groupOrder;
 
-			int num2 = ((_sortBy == "Number")
-				? string.Compare(PadNumbers(sheetItem.Number), PadNumbers(sheetItem2.Number))
-				: string.Compare(sheetItem.Name, sheetItem2.Name));
-			if (!_asc) return -num2;
-			return num2;
+			int order = _sortBy == "Number"
+				? string.Compare(PadNumbers(first.Number), PadNumbers(second.Number))
+				: string.Compare(first.Name, second.Name);
+			if (!_asc) return -order;
+			return order;
 		}
 
 		return 0;
