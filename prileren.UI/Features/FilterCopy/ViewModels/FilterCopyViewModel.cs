@@ -166,7 +166,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                 {
                     bool exists = existingNumbers.Contains(s.SheetNumber);
                     bool isEnabled = !exists || AllowDuplicateNumbers;
-                    string exName = exists ? (AllowDuplicateNumbers ? "⚠️ Будет U+200B" : "⚠️ Номер занят") : "✨ Новый";
+                    string status = exists ? (AllowDuplicateNumbers ? "⚠️ Будет U+200B" : "⚠️ Номер занят") : "✨ Новый";
 
                     Items.Add(new CopyItemViewModel(UpdateCommandStatus)
                     {
@@ -174,7 +174,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                         Name = s.SheetNumber + " - " + s.Name,
                         GroupName = GetSheetGroupName(s),
                         ExistsInTarget = exists,
-                        Status = exName,
+                        Status = status,
                         IsEnabled = isEnabled,
                         IsSelected = false
                     });
@@ -206,7 +206,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
             {
                 bool exists = existingNames.Contains(el.Name);
                 bool isEnabled = !exists || _selectedCategory == CopyCategory.Filters;
-                string exName = exists ? (_selectedCategory == CopyCategory.Filters ? "🔄 Обновить" : "⚠️ Пропуск") : "✨ Новый";
+                string status = exists ? (_selectedCategory == CopyCategory.Filters ? "🔄 Обновить" : "⚠️ Пропуск") : "✨ Новый";
 
                 Items.Add(new CopyItemViewModel(UpdateCommandStatus)
                 {
@@ -214,7 +214,7 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
                     Name = el.Name,
                     GroupName = "Элементы",
                     ExistsInTarget = exists,
-                    Status = exName,
+                    Status = status,
                     IsEnabled = isEnabled,
                     IsSelected = false
                 });
@@ -248,12 +248,12 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
             if (!sel.Any()) return;
 
             int added = 0, updated = 0, errors = 0, skipped = 0;
-            ElementId tbID = ElementId.InvalidElementId;
+            ElementId titleBlockTypeId = ElementId.InvalidElementId;
 
             if (_selectedCategory == CopyCategory.Sheets && SelectedTitleBlock != "Оставить исходную" && !string.IsNullOrEmpty(SelectedTitleBlock))
             {
                 var tb = new FilteredElementCollector(_activeDoc).OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsElementType().FirstOrDefault(x => x.Name == SelectedTitleBlock);
-                if (tb != null) tbID = tb.Id;
+                if (tb != null) titleBlockTypeId = tb.Id;
             }
 
             using (Transaction trans = new Transaction(_activeDoc, "bim-helper: Копирование стандартов"))
@@ -273,49 +273,49 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
 
                         if (res != null && res.Any())
                         {
-                            ElementId nId = res.First();
+                            ElementId newId = res.First();
 
                             if (_selectedCategory == CopyCategory.Filters && item.ExistsInTarget)
                             {
-                                var cN = _activeDoc.GetElement(nId) as ParameterFilterElement;
-                                var oF = new FilteredElementCollector(_activeDoc).OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>().FirstOrDefault(x => x.Name.Equals(item.Name, StringComparison.OrdinalIgnoreCase));
-                                if (oF != null && cN != null && oF.Id != nId)
+                                var copiedFilter = _activeDoc.GetElement(newId) as ParameterFilterElement;
+                                var existingFilter = new FilteredElementCollector(_activeDoc).OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>().FirstOrDefault(x => x.Name.Equals(item.Name, StringComparison.OrdinalIgnoreCase));
+                                if (existingFilter != null && copiedFilter != null && existingFilter.Id != newId)
                                 {
-                                    oF.SetCategories(cN.GetCategories());
-                                    oF.SetElementFilter(cN.GetElementFilter());
-                                    _activeDoc.Delete(nId);
+                                    existingFilter.SetCategories(copiedFilter.GetCategories());
+                                    existingFilter.SetElementFilter(copiedFilter.GetElementFilter());
+                                    _activeDoc.Delete(newId);
                                     updated++;
                                 }
                             }
                             else if (_selectedCategory == CopyCategory.Sheets)
                             {
-                                var nS = _activeDoc.GetElement(nId) as ViewSheet;
-                                var oS = SelectedSource.SourceDoc.GetElement(item.Id) as ViewSheet;
-                                if (nS != null && oS != null)
+                                var newSheet = _activeDoc.GetElement(newId) as ViewSheet;
+                                var sourceSheet = SelectedSource.SourceDoc.GetElement(item.Id) as ViewSheet;
+                                if (newSheet != null && sourceSheet != null)
                                 {
-                                    if (tbID != ElementId.InvalidElementId)
+                                    if (titleBlockTypeId != ElementId.InvalidElementId)
                                     {
-                                        var fi = new FilteredElementCollector(_activeDoc, nS.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().FirstOrDefault();
-                                        if (fi != null) { try { fi.ChangeTypeId(tbID); } catch { errors++; } }
+                                        var fi = new FilteredElementCollector(_activeDoc, newSheet.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().FirstOrDefault();
+                                        if (fi != null) { try { fi.ChangeTypeId(titleBlockTypeId); } catch { errors++; } }
                                     }
 
-                                    string tNum = oS.SheetNumber;
+                                    string newNumber = sourceSheet.SheetNumber;
                                     if (item.ExistsInTarget && AllowDuplicateNumbers)
                                     {
                                         if (IsAutoInvisibleChars)
                                         {
-                                            while (IsSheetNumberTaken(tNum)) { tNum += ZeroWidthSpace; }
+                                            while (IsSheetNumberTaken(newNumber)) { newNumber += ZeroWidthSpace; }
                                         }
                                         else
                                         {
-                                            tNum += new string(ZeroWidthSpace[0], InvisibleCharsCount);
+                                            newNumber += new string(ZeroWidthSpace[0], InvisibleCharsCount);
                                         }
                                     }
-                                    try { nS.SheetNumber = tNum; } catch { errors++; continue; }
+                                    try { newSheet.SheetNumber = newNumber; } catch { errors++; continue; }
 
                                     if (CopyPlacedViews)
                                     {
-                                        var viewports = new FilteredElementCollector(SelectedSource.SourceDoc, oS.Id).OfClass(typeof(Viewport)).Cast<Viewport>();
+                                        var viewports = new FilteredElementCollector(SelectedSource.SourceDoc, sourceSheet.Id).OfClass(typeof(Viewport)).Cast<Viewport>();
                                         foreach (var vp in viewports)
                                         {
                                             var v = SelectedSource.SourceDoc.GetElement(vp.ViewId) as View;
@@ -324,11 +324,11 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
 
                                             try
                                             {
-                                                var cV = ElementTransformUtils.CopyElements(SelectedSource.SourceDoc, new List<ElementId> { v.Id }, _activeDoc, Transform.Identity, opt);
-                                                if (cV != null && cV.Any())
+                                                var copiedViewIds = ElementTransformUtils.CopyElements(SelectedSource.SourceDoc, new List<ElementId> { v.Id }, _activeDoc, Transform.Identity, opt);
+                                                if (copiedViewIds != null && copiedViewIds.Any())
                                                 {
-                                                    var nV = cV.First();
-                                                    if (Viewport.CanAddViewToSheet(_activeDoc, nS.Id, nV)) Viewport.Create(_activeDoc, nS.Id, nV, vp.GetBoxCenter());
+                                                    var newViewId = copiedViewIds.First();
+                                                    if (Viewport.CanAddViewToSheet(_activeDoc, newSheet.Id, newViewId)) Viewport.Create(_activeDoc, newSheet.Id, newViewId, vp.GetBoxCenter());
                                                 }
                                             }
                                             catch { errors++; }
@@ -337,16 +337,16 @@ namespace prileren.UI.Features.FilterCopy.ViewModels
 
                                     if (CopyPlacedSchedules)
                                     {
-                                        var scheds = new FilteredElementCollector(SelectedSource.SourceDoc, oS.Id).OfClass(typeof(ScheduleSheetInstance)).Cast<ScheduleSheetInstance>();
+                                        var scheds = new FilteredElementCollector(SelectedSource.SourceDoc, sourceSheet.Id).OfClass(typeof(ScheduleSheetInstance)).Cast<ScheduleSheetInstance>();
                                         foreach (var ss in scheds)
                                         {
                                             try
                                             {
-                                                var cS = ElementTransformUtils.CopyElements(SelectedSource.SourceDoc, new List<ElementId> { ss.ScheduleId }, _activeDoc, Transform.Identity, opt);
-                                                if (cS != null && cS.Any())
+                                                var copiedScheduleIds = ElementTransformUtils.CopyElements(SelectedSource.SourceDoc, new List<ElementId> { ss.ScheduleId }, _activeDoc, Transform.Identity, opt);
+                                                if (copiedScheduleIds != null && copiedScheduleIds.Any())
                                                 {
-                                                    var nSc = cS.First();
-                                                    ScheduleSheetInstance.Create(_activeDoc, nS.Id, nSc, ss.Point);
+                                                    var newScheduleId = copiedScheduleIds.First();
+                                                    ScheduleSheetInstance.Create(_activeDoc, newSheet.Id, newScheduleId, ss.Point);
                                                 }
                                             }
                                             catch { errors++; }
