@@ -17,7 +17,7 @@ namespace prileren.UI.Features.FilterCopy.Windows
             viewModel.RequestClose += () => this.Close();
         }
 
-        // 1. ЛОГИКА ПОИСКА
+        // Поиск по имени
         private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             string searchText = SearchBox.Text.ToLower().Trim();
@@ -47,8 +47,8 @@ namespace prileren.UI.Features.FilterCopy.Windows
                 {
                     bool isChecked = checkBox.IsChecked == true;
 
-                    // ПУБЛИЧНЫЙ способ прохода по элементам группы в WPF:
-                    // Мы используем Items (ReadOnlyObservableCollection)
+                    // Проход по элементам группы через открытое свойство WPF:
+                    // Items (ReadOnlyObservableCollection)
                     foreach (object item in group.Items)
                     {
                         if (item is CopyItemViewModel viewModel)
