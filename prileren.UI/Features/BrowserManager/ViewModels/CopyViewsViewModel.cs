@@ -293,7 +293,7 @@ namespace prileren.UI.Features.BrowserManager.ViewModels
         {
             if (string.IsNullOrEmpty(name)) return name;
 
-            // Заменяем фигурные на округлые как требует ТЗ
+            // Заменяем фигурные и квадратные скобки на круглые
             name = name.Replace('{', '(').Replace('}', ')')
                        .Replace('[', '(').Replace(']', ')');
 
@@ -334,8 +334,8 @@ namespace prileren.UI.Features.BrowserManager.ViewModels
                         var elem = _doc.GetElement(item.ElementId) as View;
                         if (elem == null) continue;
 
-                        var safeChildName = SanitizeRevitName(elem.Name);
-                        var newName = SanitizeRevitName(FormatPrefix(ViewNamePrefix) + safeChildName + FormatSuffix(ViewNameSuffix));
+                        var safeName = SanitizeRevitName(elem.Name);
+                        var newName = SanitizeRevitName(FormatPrefix(ViewNamePrefix) + safeName + FormatSuffix(ViewNameSuffix));
                         
                         if (newName == elem.Name)
                              newName += " - Копия";
