@@ -253,18 +253,18 @@ namespace prileren.UI.Features.Finishing.Windows
 
                         if (settings.DynamicCategories != null)
                         {
-                            foreach (var dcs in settings.DynamicCategories)
+                            foreach (var savedCat in settings.DynamicCategories)
                             {
-                                DynamicCategoryVM vm = new DynamicCategoryVM(dcs.GroupName, (BuiltInCategory)dcs.CategoryInt, _filterParamsBase, _descParamsBase, _categoryData, UpdatePreview);
-                                vm.Process = dcs.Process;
+                                DynamicCategoryVM vm = new DynamicCategoryVM(savedCat.GroupName, (BuiltInCategory)savedCat.CategoryInt, _filterParamsBase, _descParamsBase, _categoryData, UpdatePreview);
+                                vm.Process = savedCat.Process;
 
-                                if (_filterParamsBase.Contains(dcs.FilterParam)) vm.FilterParam = dcs.FilterParam;
+                                if (_filterParamsBase.Contains(savedCat.FilterParam)) vm.FilterParam = savedCat.FilterParam;
                                 vm.UpdateFilterValues();
-                                if (vm.AvailableFilterValues != null && vm.AvailableFilterValues.Contains(dcs.FilterValue)) vm.FilterValue = dcs.FilterValue;
-                                if (_descParamsBase.Contains(dcs.DescParam)) vm.DescParam = dcs.DescParam;
+                                if (vm.AvailableFilterValues != null && vm.AvailableFilterValues.Contains(savedCat.FilterValue)) vm.FilterValue = savedCat.FilterValue;
+                                if (_descParamsBase.Contains(savedCat.DescParam)) vm.DescParam = savedCat.DescParam;
 
-                                vm.MatPrefix = dcs.MatPrefix;
-                                vm.AreaPrefix = dcs.AreaPrefix;
+                                vm.MatPrefix = savedCat.MatPrefix;
+                                vm.AreaPrefix = savedCat.AreaPrefix;
 
                                 DynamicCategories.Add(vm);
                             }
