@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CategorySchedSettings = prileren.Core.Features.Finishing.Settings.CategoryScheduleSettings;
 using ComboBox = System.Windows.Controls.ComboBox;
 
 namespace prileren.UI.Features.Finishing.Windows
@@ -375,7 +374,7 @@ namespace prileren.UI.Features.Finishing.Windows
 
             if (ChkWalls.IsChecked == true)
             {
-                settings.Categories.Add(new CategorySchedSettings
+                settings.Categories.Add(new CategoryScheduleSettings
                 {
                     Category = BuiltInCategory.OST_Walls,
                     FilterParam = CmbWallFilterParam.SelectedItem?.ToString().Trim(),
@@ -387,7 +386,7 @@ namespace prileren.UI.Features.Finishing.Windows
             }
             if (ChkFloors.IsChecked == true)
             {
-                settings.Categories.Add(new CategorySchedSettings
+                settings.Categories.Add(new CategoryScheduleSettings
                 {
                     Category = BuiltInCategory.OST_Floors,
                     FilterParam = CmbFloorFilterParam.SelectedItem?.ToString().Trim(),
@@ -399,7 +398,7 @@ namespace prileren.UI.Features.Finishing.Windows
             }
             if (ChkCeilings.IsChecked == true)
             {
-                settings.Categories.Add(new CategorySchedSettings
+                settings.Categories.Add(new CategoryScheduleSettings
                 {
                     Category = BuiltInCategory.OST_Ceilings,
                     FilterParam = CmbCeilingFilterParam.SelectedItem?.ToString().Trim(),
@@ -414,7 +413,7 @@ namespace prileren.UI.Features.Finishing.Windows
             {
                 if (dyn.Process)
                 {
-                    settings.Categories.Add(new CategorySchedSettings
+                    settings.Categories.Add(new CategoryScheduleSettings
                     {
                         Category = dyn.Category,
                         FilterParam = dyn.FilterParam?.Trim(),
