@@ -31,7 +31,7 @@ namespace prileren.UI.Windows
                 return;
             }
             
-            if (printerName == "Revit PDF (встроенный)")
+            if (printerName == PdfExportService.RevitPdfPrinter)
             {
                 SetStatus("Подключен", "#10B981", "#F0FDF4", "#DCFCE7"); // Green
                 return;

@@ -102,12 +102,12 @@ namespace prileren.UI.Windows
         private void OnSheetCheckBoxClick(object sender, RoutedEventArgs e)
         {
             if (!(sender is CheckBox checkBox)) return;
-            if (!(checkBox.DataContext is Features.SheetExport.ViewModels.SheetItemViewModel clickedItem)) return;
+            if (!(checkBox.DataContext is SheetItemViewModel clickedItem)) return;
 
             bool newValue = clickedItem.IsEnabled;
             var listBox = this.FindParent<ListBox>(checkBox);
             if (listBox == null) return;
-            var selected = listBox.SelectedItems.Cast<Features.SheetExport.ViewModels.SheetItemViewModel>().ToList();
+            var selected = listBox.SelectedItems.Cast<SheetItemViewModel>().ToList();
             if (selected.Count > 1 && selected.Contains(clickedItem))
             {
                 foreach (var item in selected)

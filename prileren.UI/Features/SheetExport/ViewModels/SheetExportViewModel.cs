@@ -133,7 +133,7 @@ namespace prileren.UI.Features.SheetExport.ViewModels
             vm.DwgOutputPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
             vm.AvailablePrinters = new List<string>(_installedPrinters);
-            vm.SelectedPrinter = vm.AvailablePrinters.FirstOrDefault() ?? "Revit PDF (встроенный)";
+            vm.SelectedPrinter = vm.AvailablePrinters.FirstOrDefault() ?? PdfExportService.RevitPdfPrinter;
 
             string fileName = node.Name;
             if (parent != null) { var root = parent; while (root.Parent != null) root = root.Parent; fileName = root.Name + " - " + node.Name; }

@@ -148,7 +148,7 @@ public class SheetSelectionViewModel : ViewModelBase
                     {
                         Name = node.SheetName,
                         SheetNumber = node.SheetNumber,
-                        Id = (ElementId)node.ElementId,
+                        Id = node.ElementId,
                         UniqueId = "",
                         IsSelected = true
                     });
