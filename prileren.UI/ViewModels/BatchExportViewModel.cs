@@ -649,14 +649,14 @@ namespace prileren.UI.ViewModels
             }
         }
 
-        private void PickFolder(prileren.Core.Models.ExportModelItem m, System.Action<string> s) { var d = new prileren.UI.Utils.ModernFolderDialog { }; if (d.ShowDialog(null)==true) { s(d.SelectedPath); SaveState(); } }
+        private void PickFolder(prileren.Core.Models.ExportModelItem m, System.Action<string> setPath) { var dialog = new prileren.UI.Utils.ModernFolderDialog(); if (dialog.ShowDialog(null)==true) { setPath(dialog.SelectedPath); SaveState(); } }
         private void SelectLocalModel(prileren.Core.Models.ExportModelItem m)
         {
-            var d = new Microsoft.Win32.OpenFileDialog { Filter = "*.rvt|*.rvt" };
-            if (d.ShowDialog() == true)
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "*.rvt|*.rvt" };
+            if (dialog.ShowDialog() == true)
             {
-                m.ModelPath = d.FileName;
-                var name = System.IO.Path.GetFileNameWithoutExtension(d.FileName).Replace("_detached", "").Replace("_отсоединено", "");
+                m.ModelPath = dialog.FileName;
+                var name = System.IO.Path.GetFileNameWithoutExtension(dialog.FileName).Replace("_detached", "").Replace("_отсоединено", "");
                 m.NwcFileName = name + ".nwc"; m.IfcFileName = name + ".ifc";
                 SaveState();
             }
@@ -664,11 +664,11 @@ namespace prileren.UI.ViewModels
 
         private void OpenRevitServerBrowser(prileren.Core.Models.ExportModelItem m)
         {
-            var d = new prileren.UI.Windows.RevitServerBrowserWindow(_revitVersion);
-            if (d.ShowDialog() == true && d.SelectedModels.Any())
+            var dialog = new prileren.UI.Windows.RevitServerBrowserWindow(_revitVersion);
+            if (dialog.ShowDialog() == true && dialog.SelectedModels.Any())
             {
                 // 1. Заполняем текущую строку (в которой открыли окно)
-                var firstNode = d.SelectedModels.First();
+                var firstNode = dialog.SelectedModels.First();
                 m.ModelPath = firstNode.ToRsnUserPath();
                 m.IsRevitServer = true;
 
@@ -676,9 +676,9 @@ namespace prileren.UI.ViewModels
                 m.NwcFileName = firstName + ".nwc"; m.IfcFileName = firstName + ".ifc";
 
                 // 2. Если выбрано больше одного файла, добавляем остальные как новые строки
-                for (int i = 1; i < d.SelectedModels.Count; i++)
+                for (int i = 1; i < dialog.SelectedModels.Count; i++)
                 {
-                    var node = d.SelectedModels[i];
+                    var node = dialog.SelectedModels[i];
                     var fileName = System.IO.Path.GetFileNameWithoutExtension(node.Name).Replace("_detached", "").Replace("_отсоединено", "");
 
                     SelectedProject.Models.Add(new prileren.Core.Models.ExportModelItem
@@ -736,7 +736,7 @@ namespace prileren.UI.ViewModels
             if (SelectedProject == null) return;
             if (System.Windows.MessageBox.Show($"Удалить задачу авто-экспорта для проекта '{SelectedProject.Name}'?", "Подтверждение", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.Yes) return;
 
-            string taskName = $"prileren_" + SelectedProject.Name;
+            string taskName = "prileren_" + SelectedProject.Name;
             try
             {
                 using (var ts = new Microsoft.Win32.TaskScheduler.TaskService())
@@ -780,7 +780,7 @@ namespace prileren.UI.ViewModels
 
                 using (var ts = new Microsoft.Win32.TaskScheduler.TaskService())
                 {
-                    string taskName = $"prileren_" + SelectedProject.Name;
+                    string taskName = "prileren_" + SelectedProject.Name;
                     try { ts.RootFolder.DeleteTask(taskName, false); } catch { }
                     var td = ts.NewTask();
                     td.RegistrationInfo.Description = $"Авто-экспорт: {SelectedProject.Name}";
@@ -834,6 +834,6 @@ namespace prileren.UI.ViewModels
         // ==========================================
         /// <summary> Событие для уведомления элементов UI об изменениях свойств (MVVM) </summary>
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string n = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(n));
+        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
     }
 }
