@@ -431,7 +431,7 @@ namespace prileren.UI.ViewModels
             {
                 Models = activeModels,
                 TelegramChatId = SelectedProject.UseTelegram ? SelectedProject.TelegramChatId : null,
-                TelegramToken = SelectedProject.UseTelegram ? "<TELEGRAM_BOT_TOKEN>" : null,
+                TelegramToken = SelectedProject.UseTelegram ? prileren.Core.Constants.SharedBotToken : null,
                 ExportRvt = SelectedProject.ExportRvt,
                 ExportNwc = SelectedProject.ExportNwc,
                 ExportIfc = SelectedProject.ExportIfc,
