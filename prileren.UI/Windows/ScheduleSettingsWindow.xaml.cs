@@ -30,7 +30,7 @@ namespace prileren.UI.Windows
             DialogResult = false;
         }
 
-        // Управление отображением CaptionBar (Кастомная шапка B1) и кнопками в ней
+        // Управление отображением CaptionBar (Кастомная шапка) и кнопками в ней
         private void OnMinimizeClick(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;

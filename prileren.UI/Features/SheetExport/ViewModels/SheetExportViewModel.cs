@@ -53,7 +53,7 @@ namespace prileren.UI.Features.SheetExport.ViewModels
             _logger = logger;
             _dispatcher = Dispatcher.CurrentDispatcher;
 
-            // ЗАГРУЖАЕМ ПРИНТЕРЫ: Обязательно делаем это здесь один раз
+            // Загружаем принтеры один раз
             var pdfService = new PdfExportService(_uiDoc, _logger);
             _installedPrinters = pdfService.GetInstalledPrinters();
 
