@@ -50,8 +50,8 @@ namespace prileren.UI.Windows
 
             // Мы инвертируем галку ТОЛЬКО если кликнули по самому содержимому элемента (тексту, иконке),
             // а не по раскрывашке (треугольник/плюс) и не по разделителям линий дерева.
-            var ctvi = FindVisualParent<TreeViewItem>(clickedObject);
-            if (item != ctvi) return; // Клик был по потомку, не обрабатываем родителя
+            var clickedTreeItem = FindVisualParent<TreeViewItem>(clickedObject);
+            if (item != clickedTreeItem) return; // Клик был по потомку, не обрабатываем родителя
 
             // Проверяем, не кликнули ли по кнопке Expand (плюсу) — 
             // в этом случае пусть сработает стандартная логика TreeView
