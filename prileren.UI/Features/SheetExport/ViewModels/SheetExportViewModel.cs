@@ -112,19 +112,19 @@ namespace prileren.UI.Features.SheetExport.ViewModels
             var service = new BrowserOrganizationService();
             var root = service.GetSheetsTree(_uiDoc.Document);
             var dwgConfigs = new DwgExportService(_uiDoc.Document).GetExportSetups();
-            var sort = new NaturalStringComparer();
+            var comparer = new NaturalStringComparer();
             Sets.Clear();
 
-            foreach (var kvp in root.SubFolders.OrderBy(k => k.Key, sort))
+            foreach (var kvp in root.SubFolders.OrderBy(k => k.Key, comparer))
             {
-                var set = BuildSetViewModel(kvp.Value, null, dwgConfigs, sort);
+                var set = BuildSetViewModel(kvp.Value, null, dwgConfigs, comparer);
                 set.WireEvents(); // Подключаем трекер НАСТРОЕК
                 Sets.Add(set);
             }
             SelectedSet = null;
         }
 
-        private SheetSetViewModel BuildSetViewModel(BrowserOrganizationService.FolderNode node, SheetSetViewModel parent, List<string> dwgConfigs, NaturalStringComparer sort)
+        private SheetSetViewModel BuildSetViewModel(BrowserOrganizationService.FolderNode node, SheetSetViewModel parent, List<string> dwgConfigs, NaturalStringComparer comparer)
         {
             var setModel = new SheetExportSet { Name = node.Name, ExportPdf = true, PdfMerge = true };
             var vm = new SheetSetViewModel(setModel, parent);
@@ -142,7 +142,7 @@ namespace prileren.UI.Features.SheetExport.ViewModels
             vm.DwgConfigurations = new List<string>(dwgConfigs);
             vm.SelectedDwgConfiguration = vm.DwgConfigurations.FirstOrDefault();
 
-            foreach (var sheet in node.Sheets.OrderBy(s => s.SheetNumber, sort))
+            foreach (var sheet in node.Sheets.OrderBy(s => s.SheetNumber, comparer))
             {
                 var itemModel = new SheetExportItem { Id = sheet.Id, UniqueId = sheet.UniqueId, Name = sheet.Name, SheetNumber = sheet.SheetNumber, Format = "A4", IsSelected = false };
                 var itemVm = new SheetItemViewModel(itemModel);
@@ -150,7 +150,7 @@ namespace prileren.UI.Features.SheetExport.ViewModels
                 vm.Sheets.Add(itemVm);
             }
 
-            foreach (var subKvp in node.SubFolders.OrderBy(k => k.Key, sort)) vm.SubFolders.Add(BuildSetViewModel(subKvp.Value, vm, dwgConfigs, sort));
+            foreach (var subKvp in node.SubFolders.OrderBy(k => k.Key, comparer)) vm.SubFolders.Add(BuildSetViewModel(subKvp.Value, vm, dwgConfigs, comparer));
             return vm;
         }
 
