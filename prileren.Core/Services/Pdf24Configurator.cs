@@ -5,7 +5,7 @@ using prileren.Core.Features.SheetExport.Services;
 namespace prileren.Core.Services
 {
     /// <summary>
-    /// УСТАРЕВШИЙ класс. Используйте Pdf24RegistryHelper из PdfExportService.cs.
+    /// УСТАРЕВШИЙ класс. Используйте Pdf24RegistryHelper из Pdf24RegistryHelper.cs.
     /// Оставлен для обратной совместимости.
     /// </summary>
     [Obsolete("Используйте Pdf24RegistryHelper из prileren.Core.Features.SheetExport.Services")]
@@ -14,7 +14,7 @@ namespace prileren.Core.Services
         [Obsolete("Используйте Pdf24RegistryHelper.SetTempAutoSaveSettings()")]
         public static void EnableAutoSave(string directoryPath, string fileName)
         {
-            throw new NotSupportedException("Pdf24Configurator устарел. Используйте Pdf24RegistryHelper из PdfExportService.cs");
+            throw new NotSupportedException("Pdf24Configurator устарел. Используйте Pdf24RegistryHelper из Pdf24RegistryHelper.cs");
         }
 
         [Obsolete("Используйте Pdf24RegistryHelper.RestoreOriginalSettings()")]
